@@ -1,4 +1,3 @@
-using GalnoBex.Forms;
 using GalnoBex.Models;
 using GalnoBex.WS;
 using log4net;
@@ -107,11 +106,11 @@ namespace GalnoBex
             // lowercase "p".
             if (Properties.Settings.Default.Ambiente == "P")
             {
-                ws.Url = "https://timbrador.example:8443/WSProduccion/WS?WSDL";
+                ws.Url = Properties.Settings.Default.urlTimbrador + "/WSProduccion/WS?WSDL";
             }
             else
             {
-                ws.Url = "https://timbrador.example:8443/WSDemo/WS?WSDL";
+                ws.Url = Properties.Settings.Default.urlTimbrador + "/WSDemo/WS?WSDL";
             }
             try
             {
@@ -170,11 +169,11 @@ namespace GalnoBex
             {
                 if (Properties.Settings.Default.Ambiente == "P")
                 {
-                    ws.Url = "https://timbrador.example:8443/WSProduccion/WS?WSDL";
+                    ws.Url = Properties.Settings.Default.urlTimbrador + "/WSProduccion/WS?WSDL";
                 }
                 else
                 {
-                    ws.Url = "https://timbrador.example:8443/WSDemo/WS?WSDL";
+                    ws.Url = Properties.Settings.Default.urlTimbrador + "/WSDemo/WS?WSDL";
                 }
                 try
                 {
@@ -233,11 +232,11 @@ namespace GalnoBex
                 res.Nombre = Nombre;
                 if (Properties.Settings.Default.Ambiente == "P")
                 {
-                    ws.Url = "https://timbrador.example:8443/WSProduccion/WS?WSDL";
+                    ws.Url = Properties.Settings.Default.urlTimbrador + "/WSProduccion/WS?WSDL";
                 }
                 else
                 {
-                    ws.Url = "https://timbrador.example:8443/WSDemo/WS?WSDL";
+                    ws.Url = Properties.Settings.Default.urlTimbrador + "/WSDemo/WS?WSDL";
                 }
                 try
                 {
@@ -382,11 +381,11 @@ namespace GalnoBex
 
             if (Properties.Settings.Default.Ambiente == "P")
             {
-                ws.Url = "https://timbrador.example:8443/WSProduccion/WS?WSDL";
+                ws.Url = Properties.Settings.Default.urlTimbrador + "/WSProduccion/WS?WSDL";
             }
             else
             {
-                ws.Url = "https://timbrador.example:8443/WSDemo/WS?WSDL";
+                ws.Url = Properties.Settings.Default.urlTimbrador + "/WSDemo/WS?WSDL";
             }
             try
             {

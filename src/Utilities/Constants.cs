@@ -16,8 +16,8 @@ namespace GalnoBex.Utilities
         public static string Email = "emisioncfdi@facturacion.example";
         public static string EmailUser = "YOUR_SMTP_USER";
         public static string EmailPassword = "YOUR_SMTP_PASSWORD";
-        public static string SMTPName = "smtp.postmarkapp.com";
-        public static int SMTPPort = 587;
+        public static string SMTPName = Properties.Settings.Default.smtpServidor;
+        public static int SMTPPort = Properties.Settings.Default.smtpPuerto;
 
 
         public const string Namespace = "https://timbrador.facturacion.example";

@@ -94,7 +94,7 @@ namespace GalnoBex.Utilities
                     {
                         try
                         {
-                            zip.AddFileStream(uuid + ".xml", "", new MemoryStream(vs));
+                            zip.AddEntry(uuid + ".xml", new MemoryStream(vs));
                             count = 5;
                         }
                         catch (Exception ex)
@@ -107,7 +107,7 @@ namespace GalnoBex.Utilities
                     {
                         try
                         {
-                            zip.AddFileStream(uuid + ".pdf", "", new MemoryStream(pf));
+                            zip.AddEntry(uuid + ".pdf", new MemoryStream(pf));
                             count1 = 5;
                         }
                         catch (Exception ex)
@@ -383,11 +383,11 @@ namespace GalnoBex.Utilities
             int count = 0;
             if (Settings.Default.Ambiente == "P")
             {
-                ws.Url = "https://timbrador.telmevik.mx:8443/WSProduccion/WS?WSDL";
+                ws.Url = Settings.Default.urlTimbrador + "/WSProduccion/WS?WSDL";
             }
             else
             {
-                ws.Url = "https://timbrador.telmevik.mx:8443/WSDemo/WS?WSDL";
+                ws.Url = Settings.Default.urlTimbrador + "/WSDemo/WS?WSDL";
 
             }
             do

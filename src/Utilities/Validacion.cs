@@ -82,11 +82,11 @@ namespace GalnoBex.Utilities
                 {
                     if (Properties.Settings.Default.Ambiente == "P")
                     {
-                        ws.Url = "https://timbrador.example:8443/WSProduccion/WS?WSDL";
+                        ws.Url = Properties.Settings.Default.urlTimbrador + "/WSProduccion/WS?WSDL";
                     }
                     else
                     {
-                        ws.Url = "https://timbrador.example:8443/WSDemo/WS?WSDL";
+                        ws.Url = Properties.Settings.Default.urlTimbrador + "/WSDemo/WS?WSDL";
                     }
 
                     ws.Timeout = 120000000;

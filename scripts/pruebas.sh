@@ -3,4 +3,4 @@
 set -e
 cd "$(dirname "$0")/.."
 bash scripts/instalar.sh
-dotnet test TimbradoWS.sln
+dotnet test TimbradoWS.slnx

@@ -578,7 +578,7 @@ namespace GalnoBex.Utilities
                     // linadd records also go to procesaConceptos, which uses them to attach
                     // per-concept extra data to the matching linfac line.
                     procesaConceptos(doc.Where(a => a.Split('~')[0].ToLower().Equals("linfac") || a.Split('~')[0].ToLower().Equals("implfac") || a.Split('~')[0].ToLower().Equals("prdlfac") || a.Split('~')[0].ToLower().Equals("adulfac") || a.Split('~')[0].ToLower().Equals("linadd")).ToList());
-                    procesaPago(doc.Where(a => a.Split('~')[0].ToLower().Equals("cabpagos") || a.Split('~')[0].ToLower().Equals("cpago") || a.Split('~')[0].ToLower().Equals("cpagodr")).ToList());
+                    procesaPago(doc.Where(a => a.Split('~')[0].ToLower().Equals("cabpagos") || a.Split('~')[0].ToLower().Equals("cpago") || a.Split('~')[0].ToLower().Equals("cpagodr") || a.Split('~')[0].ToLower().Equals("cpagoimpuestos") || a.Split('~')[0].ToLower().Equals("cpagoimpuesto")).ToList());
                     procesaRelacionados(doc.Where(a => a.Split('~')[0].ToLower().Equals("cfdirel")).ToList());
                     procesaComercio(doc.FirstOrDefault(a => a.Split('~')[0].ToLower().Equals("ccomext")), doc.FirstOrDefault(a => a.Split('~')[0].ToLower().Equals("cabfac")), doc.FirstOrDefault(a => a.Split('~')[0].ToLower().Equals("destinatar")), doc.FirstOrDefault(a => a.Split('~')[0].ToLower().Equals("domicilio")));
                     procesaMercancias(doc.Where(a => a.Split('~')[0].ToLower().Equals("cmerc") || a.Split('~')[0].ToLower().Equals("cdesce")).ToList());                    

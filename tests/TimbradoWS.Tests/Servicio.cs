@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.ServiceModel;
 using System.Text;
@@ -8,17 +9,25 @@ using Xunit;
 namespace TimbradoWS.Tests
 {
     /// <summary>
-    /// Opens the service once, through the start's own host, for every test that calls it.
+    /// Opens the service once, through the start's own host, with the stand-ins of the provider
+    /// and the ERP it calls, for every test that calls it.
     /// </summary>
     public class Servicio : IDisposable
     {
         public static readonly XNamespace Ns = "https://timbrador.facturacion.example";
         public static readonly XNamespace Modelos = "http://schemas.datacontract.org/2004/07/GalnoBex.Models";
         public readonly string Url = GalnoBex.Properties.Settings.Default.urlServicio;
+        public const string Usuario = "demo", Password = "demo123";
+        public readonly Sustitutos.Erp Erp;
         readonly ServiceHost host;
 
         public Servicio()
         {
+            var settings = GalnoBex.Properties.Settings.Default;
+            string datos = Path.Combine(Path.GetTempPath(), "sustitutos-" + Guid.NewGuid().ToString("N"));
+            new Sustitutos.Proveedor(settings.urlTimbrador + "/", Usuario, Password, datos).Inicia();
+            Erp = new Sustitutos.Erp(new Uri(new Uri(settings.urlWS), "./").ToString(), settings.usuarioWS, settings.pswWS, datos);
+            Erp.Inicia();
             host = GalnoBex.Program.AbreServicio(Url);
         }
 

@@ -3,4 +3,5 @@
 set -e
 cd "$(dirname "$0")/.."
 bash scripts/instalar.sh
+bash scripts/basedatos.sh
 dotnet test TimbradoWS.slnx

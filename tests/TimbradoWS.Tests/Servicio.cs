@@ -1,7 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.ServiceModel;
 using System.Text;
 using System.Xml.Linq;
 using Xunit;
@@ -9,26 +9,53 @@ using Xunit;
 namespace TimbradoWS.Tests
 {
     /// <summary>
-    /// Opens the service once, through the start's own host, with the stand-ins of the provider
-    /// and the ERP it calls, for every test that calls it.
+    /// Starts the service as the start command does (mono TimbradoWS.exe in its own folder), with
+    /// the stand-ins of the provider and the ERP it calls, for every test that calls it.
     /// </summary>
     public class Servicio : IDisposable
     {
         public static readonly XNamespace Ns = "https://timbrador.facturacion.example";
         public static readonly XNamespace Modelos = "http://schemas.datacontract.org/2004/07/GalnoBex.Models";
-        public readonly string Url = GalnoBex.Properties.Settings.Default.urlServicio;
         public const string Usuario = "demo", Password = "demo123";
-        public readonly Sustitutos.Erp Erp;
-        readonly ServiceHost host;
+        public readonly string Url = GalnoBex.Properties.Settings.Default.urlServicio;
+        /// <summary>The service's folder, where its relative settings (rutaZip) resolve.</summary>
+        public readonly string Carpeta;
+        /// <summary>Where the ERP stand-in keeps the envelopes it gets.</summary>
+        public readonly string CarpetaErp;
+        readonly string datos = Path.Combine(Path.GetTempPath(), "sustitutos-" + Guid.NewGuid().ToString("N"));
+        Process sustitutos, servicio;
 
         public Servicio()
         {
-            var settings = GalnoBex.Properties.Settings.Default;
-            string datos = Path.Combine(Path.GetTempPath(), "sustitutos-" + Guid.NewGuid().ToString("N"));
-            new Sustitutos.Proveedor(settings.urlTimbrador + "/", Usuario, Password, datos).Inicia();
-            Erp = new Sustitutos.Erp(new Uri(new Uri(settings.urlWS), "./").ToString(), settings.usuarioWS, settings.pswWS, datos);
-            Erp.Inicia();
-            host = GalnoBex.Program.AbreServicio(Url);
+            string salida = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/');
+            string configuracion = Path.Combine(Path.GetFileName(Path.GetDirectoryName(salida)), Path.GetFileName(salida));
+            string raiz = Path.GetFullPath(Path.Combine(salida, "..", "..", "..", "..", ".."));
+            Carpeta = Path.Combine(raiz, "src", "bin", configuracion);
+            Directory.CreateDirectory(datos);
+            CarpetaErp = Path.Combine(datos, "datos", "erp");
+            IniciaSustitutos();
+            servicio = Inicia(Path.Combine(Carpeta, "TimbradoWS.exe"), Carpeta);
+        }
+
+        public void IniciaSustitutos()
+        {
+            string salida = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/');
+            sustitutos = Inicia(Path.Combine(Carpeta, "..", "..", "..", "..", "stubs", "Sustitutos", "bin", Path.GetFileName(Path.GetDirectoryName(salida)), Path.GetFileName(salida), "Sustitutos.exe"), datos);
+        }
+
+        public void DetieneSustitutos()
+        {
+            sustitutos.Kill();
+            sustitutos.WaitForExit();
+        }
+
+        /// <summary>Runs a program under Mono and waits for the line it prints once it listens.</summary>
+        static Process Inicia(string programa, string carpeta)
+        {
+            var p = Process.Start(new ProcessStartInfo("mono", "\"" + Path.GetFullPath(programa) + "\"") { WorkingDirectory = carpeta, UseShellExecute = false, RedirectStandardOutput = true });
+            string linea = p.StandardOutput.ReadLine();
+            if (linea == null) throw new Exception(programa + " no inicio");
+            return p;
         }
 
         /// <summary>Posts one SOAP call and gives back the operation's Result element.</summary>
@@ -49,7 +76,9 @@ namespace TimbradoWS.Tests
 
         public void Dispose()
         {
-            host.Close();
+            servicio.Kill();
+            DetieneSustitutos();
+            Directory.Delete(datos, true);
         }
     }
 

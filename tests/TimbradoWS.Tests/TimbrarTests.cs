@@ -69,11 +69,11 @@ namespace TimbradoWS.Tests
                 byte[] pdf = u.AESCrypto(Utilerias.CryptoOperation.DECRYPT, aes, Convert.FromBase64String(Campo(res, "Archivo")));
                 Assert.StartsWith("%PDF", Encoding.ASCII.GetString(pdf));
             }
-            string ruta = Path.GetFullPath(GalnoBex.Properties.Settings.Default.rutaZip);
+            string ruta = Path.Combine(servicio.Carpeta, GalnoBex.Properties.Settings.Default.rutaZip);
             string envelope = Directory.GetFiles(ruta, "*_envelopeResponse.txt").Select(File.ReadAllText).Single(t => t.Contains(Campo(res, "UUID")));
             Assert.Contains("<Nombre>lote-17</Nombre>", envelope);
             Assert.Contains(Directory.GetFiles(ruta, "*_texto.txt"), f => File.ReadAllText(f).StartsWith("cabfac~1~A~1001"));
-            Assert.Contains(Directory.GetFiles(servicio.Erp.Carpeta), f => File.ReadAllText(f) == envelope);
+            Assert.Contains(Directory.GetFiles(servicio.CarpetaErp), f => File.ReadAllText(f) == envelope);
         }
 
         [Fact]

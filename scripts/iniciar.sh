@@ -5,6 +5,7 @@ set -e
 cd "$(dirname "$0")/.."
 bash scripts/instalar.sh
 bash scripts/basedatos.sh
+bash scripts/correo.sh
 dotnet build TimbradoWS.slnx -v quiet -nologo
 raiz=$(pwd)
 trap 'kill $(jobs -p) 2>/dev/null' EXIT

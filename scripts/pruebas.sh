@@ -4,4 +4,5 @@ set -e
 cd "$(dirname "$0")/.."
 bash scripts/instalar.sh
 bash scripts/basedatos.sh
+bash scripts/correo.sh
 dotnet test TimbradoWS.slnx

@@ -22,6 +22,8 @@ namespace TimbradoWS.Tests
         public readonly string Carpeta;
         /// <summary>Where the ERP stand-in keeps the envelopes it gets.</summary>
         public readonly string CarpetaErp;
+        /// <summary>Where the mail server stand-in (started by the test command) keeps each message.</summary>
+        public readonly string Buzon;
         readonly string datos = Path.Combine(Path.GetTempPath(), "sustitutos-" + Guid.NewGuid().ToString("N"));
         Process sustitutos, servicio;
 
@@ -31,6 +33,7 @@ namespace TimbradoWS.Tests
             string configuracion = Path.Combine(Path.GetFileName(Path.GetDirectoryName(salida)), Path.GetFileName(salida));
             string raiz = Path.GetFullPath(Path.Combine(salida, "..", "..", "..", "..", ".."));
             Carpeta = Path.Combine(raiz, "src", "bin", configuracion);
+            Buzon = Path.Combine(raiz, "stubs", "correo", "buzon");
             Directory.CreateDirectory(datos);
             CarpetaErp = Path.Combine(datos, "datos", "erp");
             IniciaSustitutos();

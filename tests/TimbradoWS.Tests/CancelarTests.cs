@@ -5,6 +5,7 @@ using System.Text;
 using System.Xml.Linq;
 using GalnoBex.Utilities;
 using Xunit;
+using static TimbradoWS.Tests.Servicio;
 
 namespace TimbradoWS.Tests
 {
@@ -15,14 +16,11 @@ namespace TimbradoWS.Tests
         readonly Utilerias u = new Utilerias();
         public CancelarTests(Servicio servicio) { this.servicio = servicio; }
 
-        string Campo(XElement res, string nombre) { return (string)res.Element(Servicio.Modelos + nombre); }
-
         /// <summary>Stamps the sample invoice with the given total and gives its UUID.</summary>
         string Timbra(string total)
         {
             string txt = ProcesoTests.Dato("factura.txt").Replace("~1160.00~I~", "~" + total + "~I~");
-            var res = servicio.Llama("TimbraDocumento", ("Usuario", Servicio.Usuario), ("Password", Servicio.Password), ("TXT", Convert.ToBase64String(Encoding.UTF8.GetBytes(txt))));
-            return Campo(res, "UUID");
+            return Campo(servicio.Timbra(txt), "UUID");
         }
 
         XElement CancelaNombre(string uuid, string rfc)

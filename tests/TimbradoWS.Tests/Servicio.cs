@@ -77,6 +77,15 @@ namespace TimbradoWS.Tests
             }
         }
 
+        /// <summary>TimbraDocumento with a plain TXT.</summary>
+        public XElement Timbra(string txt, string usuario = Usuario)
+        {
+            return Llama("TimbraDocumento", ("Usuario", usuario), ("Password", Password), ("TXT", Convert.ToBase64String(Encoding.UTF8.GetBytes(txt))));
+        }
+
+        /// <summary>A field of an answer.</summary>
+        public static string Campo(XElement res, string nombre) { return (string)res.Element(Modelos + nombre); }
+
         public void Dispose()
         {
             servicio.Kill();

@@ -7,6 +7,7 @@ using System.Xml.Linq;
 using GalnoBex.Utilities;
 using Ionic.Zip;
 using Xunit;
+using static TimbradoWS.Tests.Servicio;
 
 namespace TimbradoWS.Tests
 {
@@ -18,17 +19,10 @@ namespace TimbradoWS.Tests
         readonly Servicio servicio;
         public TimbrarTests(Servicio servicio) { this.servicio = servicio; }
 
-        string Campo(XElement res, string nombre) { return (string)res.Element(Servicio.Modelos + nombre); }
-
-        XElement Timbra(string usuario, string txt)
-        {
-            return servicio.Llama("TimbraDocumento", ("Usuario", usuario), ("Password", Servicio.Password), ("TXT", Convert.ToBase64String(Encoding.UTF8.GetBytes(txt))));
-        }
-
         [Fact]
         public void TimbraDocumentoCertifiesAndZipsTheXmlWithItsAddendaAndThePdf()
         {
-            var res = Timbra(Servicio.Usuario, ProcesoTests.Dato("addenda_selbeto.txt"));
+            var res = servicio.Timbra(ProcesoTests.Dato("addenda_selbeto.txt"));
             Assert.Equal("true", Campo(res, "Exitoso"));
             string uuid = Campo(res, "UUID");
             XElement xml = XElement.Parse(Campo(res, "XMLTimbrado"));
@@ -48,7 +42,7 @@ namespace TimbradoWS.Tests
         [Fact]
         public void TimbraDocumentoWithWrongCredentialsAnswersTheProvidersError()
         {
-            var res = Timbra("otro", ProcesoTests.Dato("factura.txt"));
+            var res = servicio.Timbra(ProcesoTests.Dato("factura.txt"), "otro");
             Assert.Equal("false", Campo(res, "Exitoso"));
             Assert.Equal("300", Campo(res, "CodigoError"));
             Assert.Equal("Usuario o contraseña invalidos", Campo(res, "MensajeError"));
@@ -88,7 +82,7 @@ namespace TimbradoWS.Tests
         [Fact]
         public void TimbraDocumentoWithoutRecordsAnswersCode100()
         {
-            var res = Timbra("u", "texto sin registros");
+            var res = servicio.Timbra("texto sin registros", "u");
             Assert.Equal("100", Campo(res, "CodigoError"));
             Assert.Equal("Error al procesar documento: El documento no contiene una estructura valida", Campo(res, "MensajeError"));
         }

@@ -5,6 +5,7 @@ using System.Text;
 using System.Xml.Linq;
 using GalnoBex.Utilities;
 using Xunit;
+using static TimbradoWS.Tests.Servicio;
 
 namespace TimbradoWS.Tests
 {
@@ -14,13 +15,6 @@ namespace TimbradoWS.Tests
         readonly Servicio servicio;
         readonly Utilerias u = new Utilerias();
         public ValidarTests(Servicio servicio) { this.servicio = servicio; }
-
-        string Campo(XElement res, string nombre) { return (string)res.Element(Servicio.Modelos + nombre); }
-
-        XElement Timbra(string txt)
-        {
-            return servicio.Llama("TimbraDocumento", ("Usuario", Servicio.Usuario), ("Password", Servicio.Password), ("TXT", Convert.ToBase64String(Encoding.UTF8.GetBytes(txt))));
-        }
 
         XElement Valida(string xml, string nombre)
         {
@@ -35,7 +29,7 @@ namespace TimbradoWS.Tests
         [Fact]
         public void ValidaComprobanteReportsACertifiedXmlAsVigenteAndPostsTheEnvelope()
         {
-            var timbrado = Timbra(ProcesoTests.Dato("factura.txt"));
+            var timbrado = servicio.Timbra(ProcesoTests.Dato("factura.txt"));
             string uuid = Campo(timbrado, "UUID");
             var res = Valida(Campo(timbrado, "XMLTimbrado"), "val-" + uuid);
             Assert.Equal("true", Campo(res, "ValidacionExitosa"));
@@ -55,7 +49,7 @@ namespace TimbradoWS.Tests
         [Fact]
         public void ABlacklistedIssuerIsReportedAndMailedWithTheXml()
         {
-            var timbrado = Timbra(ProcesoTests.Dato("factura.txt").Replace("AAA010101AAA", "EFO010101AB1"));
+            var timbrado = servicio.Timbra(ProcesoTests.Dato("factura.txt").Replace("AAA010101AAA", "EFO010101AB1"));
             string uuid = Campo(timbrado, "UUID");
             var res = Valida(Campo(timbrado, "XMLTimbrado"), "lista");
             Assert.Equal("true", Campo(res, "ListasNegras"));
@@ -67,7 +61,7 @@ namespace TimbradoWS.Tests
         [Fact]
         public void AStructureOrSealThatFailsIsReportedAsSuch()
         {
-            string xml = Campo(Timbra(ProcesoTests.Dato("factura.txt")), "XMLTimbrado");
+            string xml = Campo(servicio.Timbra(ProcesoTests.Dato("factura.txt")), "XMLTimbrado");
             var alterado = Valida(xml.Replace("Total=\"1160.00\"", "Total=\"1.00\""), "alterado");
             Assert.Equal("false", Campo(alterado, "EstructuraValida"));
             Assert.Equal("El sello del comprobante no es valido", u.AESDecrypt(Campo(alterado, "MensajeValidacion")));
@@ -80,7 +74,7 @@ namespace TimbradoWS.Tests
         public void AConsigneeWithoutImmexMailsEveryAlertAddressAndFailsTheStamp()
         {
             string consignatario = "SIN IMMEX " + Guid.NewGuid().ToString("N");
-            var res = Timbra(ProcesoTests.Dato("leyenda.txt").Replace("ALMACEN NORTE", consignatario));
+            var res = servicio.Timbra(ProcesoTests.Dato("leyenda.txt").Replace("ALMACEN NORTE", consignatario));
             Assert.Equal("100", Campo(res, "CodigoError"));
             Assert.EndsWith("No se encontro un valor IMMEX registrado en el sistema para el consignatario:" + consignatario, Campo(res, "MensajeError"));
             Assert.Equal(Constants.listacorreos.OrderBy(c => c), Correos(consignatario).Select(c => c.Substring(8, c.IndexOf('\r') - 8)).OrderBy(c => c));

@@ -5,7 +5,7 @@ set -e
 cd "$(dirname "$0")/../stubs/correo"
 mkdir -p datos
 if [ ! -f datos/cert.pem ]; then
-  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=localhost" -addext "subjectAltName=DNS:localhost,IP:127.0.0.1" \
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/O=TimbradoWS correo $(date +%s%N)/CN=localhost" -addext "subjectAltName=DNS:localhost,IP:127.0.0.1" \
     -keyout datos/llave.pem -out datos/cert.pem 2>/dev/null
 fi
 cert-sync --user datos/cert.pem >/dev/null

@@ -7,7 +7,6 @@ bash scripts/instalar.sh
 bash scripts/basedatos.sh
 bash scripts/correo.sh
 dotnet build TimbradoWS.slnx -v quiet -nologo
-raiz=$(pwd)
 trap 'kill $(jobs -p) 2>/dev/null' EXIT
 (cd stubs/Sustitutos/bin/Debug/net48 && mono Sustitutos.exe) &
 sleep 2

@@ -58,40 +58,38 @@ namespace Sustitutos.MySqlEntityFramework
             throw new System.Data.Entity.Core.ProviderIncompatibleException("El proveedor no describe el esquema: " + informationType);
         }
 
-        public override TypeUsage GetEdmType(TypeUsage storeType)
+        static T Faceta<T>(TypeUsage tipo, string nombre, T predeterminado)
         {
             Facet f;
+            return tipo.Facets.TryGetValue(nombre, false, out f) && f.Value is T ? (T)f.Value : predeterminado;
+        }
+
+        public override TypeUsage GetEdmType(TypeUsage storeType)
+        {
             switch (storeType.EdmType.Name.ToLowerInvariant())
             {
                 case "int": return TypeUsage.CreateDefaultTypeUsage(PrimitiveType.GetEdmPrimitiveType(PrimitiveTypeKind.Int32));
                 case "tinyint": return TypeUsage.CreateDefaultTypeUsage(PrimitiveType.GetEdmPrimitiveType(PrimitiveTypeKind.SByte));
                 case "datetime": return TypeUsage.CreateDateTimeTypeUsage(PrimitiveType.GetEdmPrimitiveType(PrimitiveTypeKind.DateTime), null);
                 case "decimal":
-                    byte precision = storeType.Facets.TryGetValue("Precision", false, out f) && f.Value != null ? (byte)f.Value : (byte)10;
-                    byte scale = storeType.Facets.TryGetValue("Scale", false, out f) && f.Value != null ? (byte)f.Value : (byte)0;
-                    return TypeUsage.CreateDecimalTypeUsage(PrimitiveType.GetEdmPrimitiveType(PrimitiveTypeKind.Decimal), precision, scale);
+                    return TypeUsage.CreateDecimalTypeUsage(PrimitiveType.GetEdmPrimitiveType(PrimitiveTypeKind.Decimal), Faceta(storeType, "Precision", (byte)10), Faceta(storeType, "Scale", (byte)0));
                 case "varchar":
-                    int largo = storeType.Facets.TryGetValue("MaxLength", false, out f) && f.Value is int ? (int)f.Value : 255;
-                    return TypeUsage.CreateStringTypeUsage(PrimitiveType.GetEdmPrimitiveType(PrimitiveTypeKind.String), false, false, largo);
+                    return TypeUsage.CreateStringTypeUsage(PrimitiveType.GetEdmPrimitiveType(PrimitiveTypeKind.String), false, false, Faceta(storeType, "MaxLength", 255));
             }
             throw new NotSupportedException("Tipo de MySQL no soportado: " + storeType.EdmType.Name);
         }
 
         public override TypeUsage GetStoreType(TypeUsage edmType)
         {
-            Facet f;
             switch (((PrimitiveType)edmType.EdmType).PrimitiveTypeKind)
             {
                 case PrimitiveTypeKind.Int32: return TypeUsage.CreateDefaultTypeUsage(StoreTypeNameToStorePrimitiveType["int"]);
                 case PrimitiveTypeKind.SByte: return TypeUsage.CreateDefaultTypeUsage(StoreTypeNameToStorePrimitiveType["tinyint"]);
                 case PrimitiveTypeKind.DateTime: return TypeUsage.CreateDefaultTypeUsage(StoreTypeNameToStorePrimitiveType["datetime"]);
                 case PrimitiveTypeKind.Decimal:
-                    byte precision = edmType.Facets.TryGetValue("Precision", false, out f) && f.Value != null ? (byte)f.Value : (byte)10;
-                    byte scale = edmType.Facets.TryGetValue("Scale", false, out f) && f.Value != null ? (byte)f.Value : (byte)0;
-                    return TypeUsage.CreateDecimalTypeUsage(StoreTypeNameToStorePrimitiveType["decimal"], precision, scale);
+                    return TypeUsage.CreateDecimalTypeUsage(StoreTypeNameToStorePrimitiveType["decimal"], Faceta(edmType, "Precision", (byte)10), Faceta(edmType, "Scale", (byte)0));
                 case PrimitiveTypeKind.String:
-                    int largo = edmType.Facets.TryGetValue("MaxLength", false, out f) && f.Value is int ? (int)f.Value : 255;
-                    return TypeUsage.CreateStringTypeUsage(StoreTypeNameToStorePrimitiveType["varchar"], false, false, largo);
+                    return TypeUsage.CreateStringTypeUsage(StoreTypeNameToStorePrimitiveType["varchar"], false, false, Faceta(edmType, "MaxLength", 255));
             }
             throw new NotSupportedException("Tipo no soportado: " + edmType.EdmType.Name);
         }

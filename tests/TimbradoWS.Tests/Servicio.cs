@@ -25,6 +25,7 @@ namespace TimbradoWS.Tests
         /// <summary>Where the mail server stand-in (started by the test command) keeps each message.</summary>
         public readonly string Buzon;
         readonly string datos = Path.Combine(Path.GetTempPath(), "sustitutos-" + Guid.NewGuid().ToString("N"));
+        readonly string programaSustitutos;
         Process sustitutos, servicio;
 
         public Servicio()
@@ -34,6 +35,7 @@ namespace TimbradoWS.Tests
             string raiz = Path.GetFullPath(Path.Combine(salida, "..", "..", "..", "..", ".."));
             Carpeta = Path.Combine(raiz, "src", "bin", configuracion);
             Buzon = Path.Combine(raiz, "stubs", "correo", "buzon");
+            programaSustitutos = Path.Combine(raiz, "stubs", "Sustitutos", "bin", configuracion, "Sustitutos.exe");
             Directory.CreateDirectory(datos);
             CarpetaErp = Path.Combine(datos, "datos", "erp");
             IniciaSustitutos();
@@ -42,8 +44,7 @@ namespace TimbradoWS.Tests
 
         public void IniciaSustitutos()
         {
-            string salida = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/');
-            sustitutos = Inicia(Path.Combine(Carpeta, "..", "..", "..", "..", "stubs", "Sustitutos", "bin", Path.GetFileName(Path.GetDirectoryName(salida)), Path.GetFileName(salida), "Sustitutos.exe"), datos);
+            sustitutos = Inicia(programaSustitutos, datos);
         }
 
         public void DetieneSustitutos()

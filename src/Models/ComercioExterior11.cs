@@ -15,9 +15,10 @@ namespace ComercioGalnoBex.Models
         public string xsiSchemaLocation = "http://www.sat.gob.mx/ComercioExterior11 http://www.sat.gob.mx/sitio_internet/cfd/ComercioExterior11/ComercioExterior11.xsd";
 
         [XmlElement(Order = 0)] public ComercioExteriorEmisor11 Emisor { get; set; }
-        [XmlElement(Order = 1)] public ComercioExteriorReceptor11 Receptor { get; set; }
-        [XmlElement("Destinatario", Order = 2)] public ComercioExteriorDestinatario11[] Destinatario { get; set; }
-        [XmlArray(Order = 3)]
+        [XmlElement("Propietario", Order = 1)] public ComercioExteriorPropietario[] Propietario { get; set; }
+        [XmlElement(Order = 2)] public ComercioExteriorReceptor11 Receptor { get; set; }
+        [XmlElement("Destinatario", Order = 3)] public ComercioExteriorDestinatario11[] Destinatario { get; set; }
+        [XmlArray(Order = 4)]
         [XmlArrayItem("Mercancia", IsNullable = false)]
         public ComercioExteriorMercancia[] Mercancias { get; set; }
 

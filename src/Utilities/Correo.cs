@@ -115,6 +115,7 @@ namespace GalnoBex.Utilities
             catch (Exception)
             {
                 Console.WriteLine("Error al cargar el documento");
+                throw new Exception(Mensajes.ErrorInesperado[0] + Mensajes.ErrorInesperado[1]);
             }
         }
 

@@ -16,6 +16,8 @@ namespace GalnoBex.Utilities
             XMLDatosAdicionales = "";
             XMLGenerales = "";
             XMLConceptos = "";
+            ConceptoAbierto = false;
+            ContadorConcepto = 0;
         }
 
         public void AgregaDatoAdicionalGlobal(string nombre, string valor)

@@ -233,12 +233,8 @@ namespace GalnoBex.Utilities
         public static string[] ErrorValidacionEmpleado = new string[] { "26", "Ocurrió un error al Validar los datos del cliente." };
         public static string[] ErrorValidacionPercepcion = new string[] { "27", "Ocurrió un error al Validar los datos de la Percepción." };
         public static string[] ErrorValidacionDeduccion = new string[] { "28", "Ocurrió un error al Validar los datos de la Deducción." };
-        public static string[] ErrorValidacionIncapacidad = new string[] { "29", "Ocurrió un error al Validar los datos de la Hora extra." };
-        /// <summary>
-        /// Codes 29 and 30 keep their names as they stand. Callers that look up by name get the
-        /// message shown in the array, not the one the name suggests.
-        /// </summary>
-        public static string[] ErrorValidacionHorasExtra = new string[] { "30", "Ocurrió un error al Validar los datos de la Incapacidad." };
+        public static string[] ErrorValidacionIncapacidad = new string[] { "29", "Ocurrió un error al Validar los datos de la Incapacidad." };
+        public static string[] ErrorValidacionHorasExtra = new string[] { "30", "Ocurrió un error al Validar los datos de la Hora extra." };
 
         //Nueva Retención
         public static string[] ErrorValidacionDatosRetencion = new string[] { "31", "Ocurrió un error al Validar los datos del Comprobante." };

@@ -236,7 +236,7 @@ namespace GalnoBex.Utilities
         /// </summary>
         internal string SendPostValidacion(RespuestaValidacion respuesta, string logpath, respuestaValidacion res, string docres, string nombre, string uuid)
         {
-            string xml = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tim=\"https://timbrador.telmevik.mx\" xmlns:aut=\"http://schemas.datacontract.org/2004/07/GalnoBex.Models\">\\n" +
+            string xml = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tim=\"https://timbrador.telmevik.mx\" xmlns:aut=\"http://schemas.datacontract.org/2004/07/GalnoBex.Models\">\n" +
                     "<soapenv:Header/>\n" +
                     "<soapenv:Body>\n" +
                     "   <tim:ValidaComprobanteResponse>         \n" +
@@ -584,8 +584,8 @@ namespace GalnoBex.Utilities
                     procesaMercancias(doc.Where(a => a.Split('~')[0].ToLower().Equals("cmerc") || a.Split('~')[0].ToLower().Equals("cdesce")).ToList());                    
                     string addenda = procesaAddenda(doc.Where(a => a.Split('~')[0].ToLower().Equals("cabadd") || a.Split('~')[0].ToLower().Equals("descadd") || a.Split('~')[0].ToLower().Equals("linadd")).ToList(), doc.Where(a => a.Split('~')[0].ToLower().Equals("linfac")).ToList());
                     // obtenPagos runs after obtenComercio and replaces Complemento outright. If a
-                    // document has both, only the payment complement survives, and ObtenXML may
-                    // replace it again with its own nodes.
+                    // document has both, only the payment complement survives; ObtenXML adds its
+                    // own nodes after it.
                     obtenComercio();
                     obtenPagos();
                     xml = ObtenXML(addenda);
@@ -652,8 +652,8 @@ namespace GalnoBex.Utilities
                     if (cadena[0].ToLower().Equals("cabadd"))
                     {
                         // The cabadd record is read by fixed position. Fields up to index 49 must
-                        // exist or IndexOutOfRangeException is thrown. Only fields 50, 51, 64 and
-                        // 65 are guarded by length checks.
+                        // exist or IndexOutOfRangeException is thrown. Fields 50 to 66 are read
+                        // only when the record has them.
                         if (!string.IsNullOrEmpty(cadena[3]))
                         {
                             refconformat += " ordenCompra=\"" + cadena[3] + "\"";
@@ -735,7 +735,7 @@ namespace GalnoBex.Utilities
                             DA.AgregaDatoAdicionalGlobal("Consignatario", cadena[49]);
                             // The consignee is taken from the raw line, not the escaped copy. It
                             // is later used as a database lookup key in ObtenInmex.
-                            comprobante.Receptor.consignatario = line.Split('~')[49];
+                            comprobante.Receptor.consignatario = line.Replace("\r", "").Split('~')[49];
                         }
                         if (cadena.Length > 50)
                         {
@@ -751,42 +751,39 @@ namespace GalnoBex.Utilities
                                     obstomodconcepto += " Colonia=\"" + cadena[51] + "\"";
                                     DA.AgregaDatoAdicionalGlobal("Colonia", cadena[51]);
                                 }
-                                // This check only guards index 51. Indexes 52 to 63 are read
-                                // without a length check, so a record with 52 to 63 fields throws
-                                // here.
-                                if (!string.IsNullOrEmpty(cadena[52]))
+                                if (cadena.Length > 52 && !string.IsNullOrEmpty(cadena[52]))
                                 {
                                     obstomodconcepto += " Estado=\"" + cadena[52] + "\"";
                                     DA.AgregaDatoAdicionalGlobal("Estado", cadena[52]);
                                 }
-                                if (!string.IsNullOrEmpty(cadena[53]))
+                                if (cadena.Length > 53 && !string.IsNullOrEmpty(cadena[53]))
                                 {
                                     obstomodconcepto += " Pais=\"" + cadena[53] + "\"";
                                     comprobante.Receptor.pais = cadena[53];
                                     DA.AgregaDatoAdicionalGlobal("Pais", cadena[53]);
                                 }
-                                if (!string.IsNullOrEmpty(cadena[54]))
+                                if (cadena.Length > 54 && !string.IsNullOrEmpty(cadena[54]))
                                 {
                                     obstomodconcepto += " OrdenCompra=\"" + cadena[54] + "\"";
                                     DA.AgregaDatoAdicionalGlobal("OrdenCompra", cadena[54]);
                                     OrdenCompra = cadena[54];
                                 }
-                                if (!string.IsNullOrEmpty(cadena[55]))
+                                if (cadena.Length > 55 && !string.IsNullOrEmpty(cadena[55]))
                                 {
                                     obstomodconcepto += " Incoterms=\"" + cadena[55] + "\"";
                                     DA.AgregaDatoAdicionalGlobal("Incoterms", cadena[55]);
                                 }
-                                if (!string.IsNullOrEmpty(cadena[56]))
+                                if (cadena.Length > 56 && !string.IsNullOrEmpty(cadena[56]))
                                 {
                                     obstomodconcepto += " TotalTN=\"" + cadena[56] + "\"";
                                     DA.AgregaDatoAdicionalGlobal("TotalTN", cadena[56]);
                                 }
-                                if (!string.IsNullOrEmpty(cadena[57]))
+                                if (cadena.Length > 57 && !string.IsNullOrEmpty(cadena[57]))
                                 {
                                     obstomodconcepto += " TotalPzas=\"" + cadena[57] + "\"";
                                     DA.AgregaDatoAdicionalGlobal("TotalPzas", cadena[57]);
                                 }
-                                if (!string.IsNullOrEmpty(cadena[58]))
+                                if (cadena.Length > 58 && !string.IsNullOrEmpty(cadena[58]))
                                 {
                                     obstomodconcepto += " ValorFOB=\"" + cadena[58] + "\"";
                                     // Money fields are parsed with the current culture and shown
@@ -795,29 +792,29 @@ namespace GalnoBex.Utilities
                                     imp = decimal.Parse(cadena[58]);
                                     DA.AgregaDatoAdicionalGlobal("ValorFOB", string.Format("{0:N}", imp));
                                 }
-                                if (!string.IsNullOrEmpty(cadena[59]))
+                                if (cadena.Length > 59 && !string.IsNullOrEmpty(cadena[59]))
                                 {
                                     obstomodconcepto += " ValorFlete=\"" + cadena[59] + "\"";
                                     imp = decimal.Parse(cadena[59]);
                                     DA.AgregaDatoAdicionalGlobal("ValorFlete", string.Format("{0:N}", imp));
                                 }
-                                if (!string.IsNullOrEmpty(cadena[60]))
+                                if (cadena.Length > 60 && !string.IsNullOrEmpty(cadena[60]))
                                 {
                                     obstomodconcepto += " ValorCFR=\"" + cadena[60] + "\"";
                                     imp = decimal.Parse(cadena[60]);
                                     DA.AgregaDatoAdicionalGlobal("ValorCFR", string.Format("{0:N}", imp));
                                 }
-                                if (!string.IsNullOrEmpty(cadena[61]))
+                                if (cadena.Length > 61 && !string.IsNullOrEmpty(cadena[61]))
                                 {
                                     obstomodconcepto += " PaisOrigen=\"" + cadena[61] + "\"";
                                     DA.AgregaDatoAdicionalGlobal("PaisOrigen", cadena[61]);
                                 }
-                                if (!string.IsNullOrEmpty(cadena[62]))
+                                if (cadena.Length > 62 && !string.IsNullOrEmpty(cadena[62]))
                                 {
                                     obstomodconcepto += " VIA=\"" + cadena[62] + "\"";
                                     DA.AgregaDatoAdicionalGlobal("VIA", cadena[62]);
                                 }
-                                if (!string.IsNullOrEmpty(cadena[63]))
+                                if (cadena.Length > 63 && !string.IsNullOrEmpty(cadena[63]))
                                 {
                                     obstomodconcepto += " Seguro=\"" + cadena[63] + "\"";
                                     imp = decimal.Parse(cadena[63]);
@@ -840,7 +837,7 @@ namespace GalnoBex.Utilities
                                         DA.AgregaDatoAdicionalGlobal("NumeroCliente", cadena[65]);
                                         numerocliente = cadena[65];
                                     }
-                                    if (!string.IsNullOrEmpty(cadena[66]))
+                                    if (cadena.Length > 66 && !string.IsNullOrEmpty(cadena[66]))
                                     {
                                         obstomodconcepto += " NumeroConsignatario=\"" + cadena[66] + "\"";
                                         DA.AgregaDatoAdicionalGlobal("NumeroConsignatario", cadena[66]);
@@ -975,44 +972,44 @@ namespace GalnoBex.Utilities
                             {
                                 destajagregar += " NumerodeParte=\"" + cadena[26] + "\"";
                             }
-                            if (!string.IsNullOrEmpty(cadena[27]))
+                            if (cadena.Length > 27 && !string.IsNullOrEmpty(cadena[27]))
                             {
                                 destajagregar += " PartidaOrdenCompra=\"" + cadena[27] + "\"";
                             }
-                            if (!string.IsNullOrEmpty(cadena[28]))
+                            if (cadena.Length > 28 && !string.IsNullOrEmpty(cadena[28]))
                             {
                                 destajagregar += " FraccionArancelaria=\"" + cadena[28] + "\"";
                             }
-                            if (!string.IsNullOrEmpty(cadena[29]))
+                            if (cadena.Length > 29 && !string.IsNullOrEmpty(cadena[29]))
                             {
                                 destajagregar += " Origen=\"" + cadena[29] + "\"";
                             }
-                            if (!string.IsNullOrEmpty(cadena[30]))
+                            if (cadena.Length > 30 && !string.IsNullOrEmpty(cadena[30]))
                             {
                                 destajagregar += " Ancho=\"" + cadena[30] + "\"";
                             }
 
-                            if (!string.IsNullOrEmpty(cadena[31]))
+                            if (cadena.Length > 31 && !string.IsNullOrEmpty(cadena[31]))
                             {
                                 destajagregar += " Largo=\"" + cadena[31] + "\"";
                             }
-                            if (!string.IsNullOrEmpty(cadena[32]))
+                            if (cadena.Length > 32 && !string.IsNullOrEmpty(cadena[32]))
                             {
                                 destajagregar += " Espesor=\"" + cadena[32] + "\"";
                             }
-                            if (!string.IsNullOrEmpty(cadena[33]))
+                            if (cadena.Length > 33 && !string.IsNullOrEmpty(cadena[33]))
                             {
                                 destajagregar += " Presentacion=\"" + cadena[33] + "\"";
                             }
-                            if (!string.IsNullOrEmpty(cadena[34]))
+                            if (cadena.Length > 34 && !string.IsNullOrEmpty(cadena[34]))
                             {
                                 destajagregar += " Acero=\"" + cadena[34] + "\"";
                             }
-                            if (!string.IsNullOrEmpty(cadena[35]))
+                            if (cadena.Length > 35 && !string.IsNullOrEmpty(cadena[35]))
                             {
                                 destajagregar += " Acabado=\"" + cadena[35] + "\"";
                             }
-                            if (!string.IsNullOrEmpty(cadena[36]))
+                            if (cadena.Length > 36 && !string.IsNullOrEmpty(cadena[36]))
                             {
                                 destajagregar += " Recubrimiento=\"" + cadena[36] + "\"";
                             }
@@ -1022,7 +1019,7 @@ namespace GalnoBex.Utilities
                         tipoDocumentoFiscal += ">\r\n";
                         if (!string.IsNullOrEmpty(cabezeralinea))
                         {
-                            cabezeralinea = "<references " + cabezeralinea + ">";
+                            cabezeralinea = "<references " + cabezeralinea + "/>";
                             tipoDocumentoFiscal += "\r\n" + cabezeralinea + "\r\n";
                             tipoDocumentoFiscal += "</part>\r\n";
                         }
@@ -1849,6 +1846,10 @@ namespace GalnoBex.Utilities
                     {
                         prop.ResidenciaFiscal = cadena[32];
                     }
+                    if (!string.IsNullOrEmpty(prop.NumRegIdTrib) || !string.IsNullOrEmpty(prop.ResidenciaFiscal))
+                    {
+                        ComercioExt11.Propietario = new ComercioExteriorPropietario[] { prop };
+                    }
                     if (!string.IsNullOrEmpty(cabecera)){
                         if (ComercioExt11.Emisor == null)
                         {
@@ -1979,16 +1980,15 @@ namespace GalnoBex.Utilities
                     }
                     if (!string.IsNullOrEmpty(dest) || !string.IsNullOrEmpty(domiciliodestinatario))
                     {
-                        // The destinatar record is split here even when only the domicilio record
-                        // was given.
-                        cadena = dest.Replace("\r", "").Split('~').ToList();
+                        // Without a destinatar record only the domicilio record is read.
+                        cadena = (dest ?? string.Empty).Replace("\r", "").Split('~').ToList();
                         ComercioExteriorDestinatario11 destinatario = new ComercioExteriorDestinatario11();
-                        if (!string.IsNullOrEmpty(cadena[1]))
+                        if (cadena.Count > 1 && !string.IsNullOrEmpty(cadena[1]))
                         {
                             DA.AgregaDatoAdicionalGlobal("destinatario_numregidtrib", cadena[1]);
                             destinatario.NumRegIdTrib = cadena[1];
                         }
-                        if (!string.IsNullOrEmpty(cadena[2]))
+                        if (cadena.Count > 2 && !string.IsNullOrEmpty(cadena[2]))
                         {
                             DA.AgregaDatoAdicionalGlobal("destinatario_nombre", cadena[2]);
                             destinatario.Nombre = cadena[2];
@@ -2120,8 +2120,7 @@ namespace GalnoBex.Utilities
         }
 
         /// <summary>
-        /// True if any related UUID is a stamp stored with series "B". Returning early from the
-        /// loop skips the Dispose call.
+        /// True if any related UUID is a stamp stored with series "B".
         /// </summary>
         bool ObtenRelacionado()
         {
@@ -2136,6 +2135,7 @@ namespace GalnoBex.Utilities
                         timbres Relacionado = db.timbres.FirstOrDefault(t => t.uuid == relacionado.UUID);
                         if (Relacionado != null && Relacionado.serie == "B")
                         {
+                            db.Dispose();
                             return true;
                         }
                     }
@@ -2212,10 +2212,11 @@ namespace GalnoBex.Utilities
                         nodo.LoadXml(AddendaDetallista);
                         nodes.Add(nodo.DocumentElement);
                     }
-                    // Replacing Complemento here drops a payment or foreign-trade complement set
-                    // earlier whenever a legend or detallista node is added.
+                    // A payment or foreign-trade complement set earlier stays ahead of the legend
+                    // or detallista node.
                     if (nodes.Count > 0)
                     {
+                        if (comprobante.Complemento != null) { nodes.InsertRange(0, comprobante.Complemento.Any); }
                         comprobante.Complemento = new ComprobanteComplemento();
                         comprobante.Complemento.Any = nodes.ToArray();
                     }
@@ -2629,8 +2630,7 @@ namespace GalnoBex.Utilities
 
         /// <summary>
         /// Reads the same linadd fields used by adendaSelbeto into DA for the current concept.
-        /// Field 25 is required to exist, and fields 27 to 36 are read whenever the record has more
-        /// than 26 fields.
+        /// Field 25 is required to exist, and fields 26 to 36 are read when the record has them.
         /// </summary>
         private void procesaConceptoSelbeto(string line)
         {
@@ -2646,43 +2646,43 @@ namespace GalnoBex.Utilities
                     {
                         DA.AgregaDatoAdicionalConcepto("numerodeparte", cadena[26]);
                     }
-                    if (!string.IsNullOrEmpty(cadena[27]))
+                    if (cadena.Length > 27 && !string.IsNullOrEmpty(cadena[27]))
                     {
                         DA.AgregaDatoAdicionalConcepto("partidaordencompra", cadena[27]);
                     }
-                    if (!string.IsNullOrEmpty(cadena[28]))
+                    if (cadena.Length > 28 && !string.IsNullOrEmpty(cadena[28]))
                     {
                         DA.AgregaDatoAdicionalConcepto("fraccionarancelaria", cadena[28]);
                     }
-                    if (!string.IsNullOrEmpty(cadena[29]))
+                    if (cadena.Length > 29 && !string.IsNullOrEmpty(cadena[29]))
                     {
                         DA.AgregaDatoAdicionalConcepto("origen", cadena[29]);
                     }
-                    if (!string.IsNullOrEmpty(cadena[30]))
+                    if (cadena.Length > 30 && !string.IsNullOrEmpty(cadena[30]))
                     {
                         DA.AgregaDatoAdicionalConcepto("ancho", cadena[30]);
                     }
-                    if (!string.IsNullOrEmpty(cadena[31]))
+                    if (cadena.Length > 31 && !string.IsNullOrEmpty(cadena[31]))
                     {
                         DA.AgregaDatoAdicionalConcepto("largo", cadena[31]);
                     }
-                    if (!string.IsNullOrEmpty(cadena[32]))
+                    if (cadena.Length > 32 && !string.IsNullOrEmpty(cadena[32]))
                     {
                         DA.AgregaDatoAdicionalConcepto("espesor", cadena[32]);
                     }
-                    if (!string.IsNullOrEmpty(cadena[33]))
+                    if (cadena.Length > 33 && !string.IsNullOrEmpty(cadena[33]))
                     {
                         DA.AgregaDatoAdicionalConcepto("presentacion", cadena[33]);
                     }
-                    if (!string.IsNullOrEmpty(cadena[34]))
+                    if (cadena.Length > 34 && !string.IsNullOrEmpty(cadena[34]))
                     {
                         DA.AgregaDatoAdicionalConcepto("acero", cadena[34]);
                     }
-                    if (!string.IsNullOrEmpty(cadena[35]))
+                    if (cadena.Length > 35 && !string.IsNullOrEmpty(cadena[35]))
                     {
                         DA.AgregaDatoAdicionalConcepto("acabado", cadena[35]);
                     }
-                    if (!string.IsNullOrEmpty(cadena[36]))
+                    if (cadena.Length > 36 && !string.IsNullOrEmpty(cadena[36]))
                     {
                         DA.AgregaDatoAdicionalConcepto("recubrimiento", cadena[36]);
                     }                    
@@ -2754,9 +2754,8 @@ namespace GalnoBex.Utilities
         }
         
         /// <summary>
-        /// Parses ddMMyyyyHHmmss, so "22032018162451" becomes 22 March 2018 16:24:51. On failure
-        /// TryParseExact leaves DateTime.MinValue and does not throw, so the catch is not reached
-        /// for a bad format.
+        /// Parses ddMMyyyyHHmmss, so "22032018162451" becomes 22 March 2018 16:24:51. Any other
+        /// format is rejected by the catch.
         /// </summary>
         DateTime obtieneFecha(string dato)
         {
@@ -2766,7 +2765,7 @@ namespace GalnoBex.Utilities
           
             try
             {
-                DateTime.TryParseExact(dato, formats, CultureInfo.InvariantCulture, DateTimeStyles.None, out fecha);
+                fecha = DateTime.ParseExact(dato, formats, CultureInfo.InvariantCulture, DateTimeStyles.None);
             }
             catch (Exception)
             {

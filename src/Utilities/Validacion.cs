@@ -27,14 +27,14 @@ namespace GalnoBex.Utilities
                 if (!res.EstructuraValida || !res.SelloValido)
                 {
                     result.MensajeValidacion = res.MensajeValidacion;
-                    result.ValidacionExitosa = true;
+                    result.ValidacionExitosa = res.ValidacionRealizada;
                     result.EstructuraValida = false;
 
                 }
                 else
                 {
                     result.MensajeValidacion = res.MensajeValidacion;
-                    result.ValidacionExitosa = true;
+                    result.ValidacionExitosa = res.ValidacionRealizada;
                     result.EstructuraValida = true;
                 }
                 

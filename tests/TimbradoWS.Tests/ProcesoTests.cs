@@ -76,6 +76,7 @@ namespace TimbradoWS.Tests
             Assert.Equal("2.000", (string)mercancia.Attribute("CantidadAduana"));
             Assert.Equal("INOXMEX", (string)mercancia.Element(cce11 + "DescripcionesEspecificas").Attribute("Marca"));
             Assert.Equal("123456789", (string)c.Element(cfdi + "Receptor").Attribute("NumRegIdTrib"));
+            Assert.Equal("USA", (string)cce.Element(cce11 + "Propietario").Attribute("ResidenciaFiscal"));
             Assert.Null(cce.Attribute(xsi + "schemaLocation"));
             Assert.Equal(cce11.NamespaceName, (string)c.Attribute(XNamespace.Xmlns + "cce11"));
             Assert.Contains("http://www.sat.gob.mx/ComercioExterior11 http://www.sat.gob.mx/sitio_internet/cfd/ComercioExterior11/ComercioExterior11.xsd", (string)c.Attribute(xsi + "schemaLocation"));
@@ -84,7 +85,7 @@ namespace TimbradoWS.Tests
         [Theory]
         [InlineData("addenda_selbeto.txt", "<adendaSelbeto Consignatario=\"ALMACEN NORTE\"", "<texto valor=\"ENTREGA EN ANDEN 3\"/>")]
         [InlineData("addenda_factura.txt", "<renmeno:Factura fecha=\"2018-03-22\" folio=\"1001\" ordenCompra=\"OC-77\"", "<renmeno:Traslado  tipo=\"IVA\" tasa=\"0.160000\" importe=\"160.00\"/>")]
-        [InlineData("addenda_partes.txt", "<factura referenciaProveedor=\"REF-1\">", "billOfLading=\"BL-1\"")]
+        [InlineData("addenda_partes.txt", "<factura referenciaProveedor=\"REF-1\">", "billOfLading=\"BL-1\"/>")]
         [InlineData("addenda_tipo.txt", "<PMT:Factura Version=\"1.0\" TipoAddenda=\"PMT\"", "<PMT:Referencias Nodocumentoentrega=\"ENT-5\"/>")]
         public void EachAddendaLayoutIsBuiltApartFromTheCfdi(string archivo, string inicio, string detalle)
         {
@@ -96,6 +97,25 @@ namespace TimbradoWS.Tests
             XElement relacionados = c.Element(cfdi + "CfdiRelacionados");
             Assert.Equal("04", (string)relacionados.Attribute("TipoRelacion"));
             Assert.Equal("21EDFEAE-8A52-4E44-83C5-BE8F1931602E", (string)relacionados.Element(cfdi + "CfdiRelacionado").Attribute("UUID"));
+        }
+
+        [Theory]
+        [InlineData("cabadd", 66)]
+        [InlineData("cabadd", 55)]
+        [InlineData("linadd", 30)]
+        public void AnAddendaRecordWithFewerFieldsIsReadAsFarAsItGoes(string registro, int campos)
+        {
+            string txt = string.Join("\n", Dato("addenda_selbeto.txt").Split('\n').Select(l => l.StartsWith(registro + "~") ? string.Join("~", l.TrimEnd('\r').Split('~').Take(campos)) : l));
+            Assert.StartsWith("\t\t<cfdi:Addenda>\r\n\t\t <adendaSelbeto Consignatario=\"ALMACEN NORTE\"", new Proceso().parseComprobante(txt).addenda);
+        }
+
+        [Fact]
+        public void ADetallistaAddendaKeepsTheForeignTradeComplement()
+        {
+            string txt = Dato("comercio.txt") + "cabadd" + new string('~', 65) + "18332~\r\n";
+            XElement complemento = XElement.Parse(new Proceso().parseComprobante(txt).xml).Element(cfdi + "Complemento");
+            Assert.NotNull(complemento.Element(cce11 + "ComercioExterior"));
+            Assert.NotNull(complemento.Element(XNamespace.Get("http://www.sat.gob.mx/detallista") + "detallista"));
         }
 
         [Fact]

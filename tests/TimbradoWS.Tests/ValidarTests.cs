@@ -71,6 +71,14 @@ namespace TimbradoWS.Tests
         }
 
         [Fact]
+        public void AValidationTheProviderRefusesIsNotSuccessful()
+        {
+            var res = servicio.Llama("ValidaComprobante", ("Usuario", u.AESEncrypt(Servicio.Usuario)), ("Password", u.AESEncrypt("otra")), ("xml", u.AESEncrypt("<x/>")), ("nombre", "rechazada"));
+            Assert.Equal("false", Campo(res, "ValidacionExitosa"));
+            Assert.Equal("Usuario o contraseña invalidos", u.AESDecrypt(Campo(res, "MensajeError")));
+        }
+
+        [Fact]
         public void AConsigneeWithoutImmexMailsEveryAlertAddressAndFailsTheStamp()
         {
             string consignatario = "SIN IMMEX " + Guid.NewGuid().ToString("N");

@@ -16,9 +16,9 @@ namespace TimbradoWS.Tests
         readonly Utilerias u = new Utilerias();
         public ValidarTests(Servicio servicio) { this.servicio = servicio; }
 
-        XElement Valida(string xml, string nombre)
+        XElement Valida(string xml, string nombre, string password = Servicio.Password)
         {
-            return servicio.Llama("ValidaComprobante", ("Usuario", u.AESEncrypt(Servicio.Usuario)), ("Password", u.AESEncrypt(Servicio.Password)), ("xml", u.AESEncrypt(xml)), ("nombre", nombre));
+            return servicio.Llama("ValidaComprobante", ("Usuario", u.AESEncrypt(Servicio.Usuario)), ("Password", u.AESEncrypt(password)), ("xml", u.AESEncrypt(xml)), ("nombre", nombre));
         }
 
         string[] Correos(string texto)
@@ -73,7 +73,7 @@ namespace TimbradoWS.Tests
         [Fact]
         public void AValidationTheProviderRefusesIsNotSuccessful()
         {
-            var res = servicio.Llama("ValidaComprobante", ("Usuario", u.AESEncrypt(Servicio.Usuario)), ("Password", u.AESEncrypt("otra")), ("xml", u.AESEncrypt("<x/>")), ("nombre", "rechazada"));
+            var res = Valida("<x/>", "rechazada", "otra");
             Assert.Equal("false", Campo(res, "ValidacionExitosa"));
             Assert.Equal("Usuario o contraseña invalidos", u.AESDecrypt(Campo(res, "MensajeError")));
         }

@@ -26,7 +26,7 @@ namespace GalnoBex
         public RespuestaNombre TimbraDocumentoNombre(string Usuario, string Password, string TXT, string Nombre)
         {
             RespuestaNombre res = new RespuestaNombre();
-            byte[] xmlPDF = null;
+            byte[] pdf = null;
             respuestaTimbrado wsRes = new respuestaTimbrado();
             datosExtra extra = new datosExtra();
             TimbradoModel doc = new TimbradoModel();
@@ -125,12 +125,12 @@ namespace GalnoBex
                         // doc.xml without it.
                         wsRes.XMLTimbrado = proc.agregaAddenda(wsRes.XMLTimbrado, extra.Addenda);
                     }
-                    // The PDF is fetched only on success. Otherwise xmlPDF stays null when passed
+                    // The PDF is fetched only on success. Otherwise pdf stays null when passed
                     // to procesaRespuestaNombre.
-                    xmlPDF = proc.Obtenpdf(Usuario, Password, wsRes.UUID);
+                    pdf = proc.Obtenpdf(Usuario, Password, wsRes.UUID);
                 }
                 // procesaRespuestaNombre returns a new object, so the name must be set again.
-                res = proc.procesaRespuestaNombre(wsRes, xmlPDF);
+                res = proc.procesaRespuestaNombre(wsRes, pdf);
                 res.Nombre = Nombre;
             }
             catch (System.Exception ex)
@@ -145,9 +145,9 @@ namespace GalnoBex
             #endregion
 
             //Send NOtificación
-            string gun = proc.SendPost(res, rutaLog, doc, Path.Combine(Properties.Settings.Default.rutaZip, nombre + "_envelopeResponse.txt"));
+            string estatusErp = proc.SendPost(res, rutaLog, doc, Path.Combine(Properties.Settings.Default.rutaZip, nombre + "_envelopeResponse.txt"));
             // The notification reply is stored only when it is non-empty.
-            if (!string.IsNullOrEmpty(gun)) { System.IO.File.WriteAllText(Path.Combine(Properties.Settings.Default.rutaZip, nombre + "_res.txt"), gun); }
+            if (!string.IsNullOrEmpty(estatusErp)) { System.IO.File.WriteAllText(Path.Combine(Properties.Settings.Default.rutaZip, nombre + "_res.txt"), estatusErp); }
             return res;
 
         }
@@ -161,7 +161,7 @@ namespace GalnoBex
 
 
             RespuestaCancelacion res = new RespuestaCancelacion();
-            string xmlPDF = "";
+            string zip = "";
             WS.WS ws = new WS.WS();
             respuestaCancelacion wsRes = new WS.respuestaCancelacion();
             Cancel cl = new Cancel();
@@ -180,8 +180,8 @@ namespace GalnoBex
                     ws.Timeout = 120000000;
                     wsRes = ws.CancelaCFDI(Usuario, Password, Rfc, uuid, new WS.certificado());
 
-                    // No PDF exists for a cancellation, so xmlPDF is always the empty string.
-                    res = cl.procesaRespuesta(wsRes, xmlPDF);
+                    // A cancellation has no zip, so zip is always the empty string.
+                    res = cl.procesaRespuesta(wsRes, zip);
                 }
                 catch (System.Exception ex)
                 {
@@ -257,8 +257,8 @@ namespace GalnoBex
                     res.Nombre = Nombre;
                     // The notification gets the decoded name, while res.Nombre keeps the value as
                     // received.
-                    string gun = proc.SendPostCancelacion(res, rutaLog, wsRes, Path.Combine(Properties.Settings.Default.rutaZip, nombre + "_envelopeResponse.txt"), uts.Decode(Nombre), uuid);
-                    if (!string.IsNullOrEmpty(gun)) { System.IO.File.WriteAllText(Path.Combine(Properties.Settings.Default.rutaZip, nombre + "_resCancel.txt"), gun); }
+                    string estatusErp = proc.SendPostCancelacion(res, rutaLog, wsRes, Path.Combine(Properties.Settings.Default.rutaZip, nombre + "_envelopeResponse.txt"), uts.Decode(Nombre), uuid);
+                    if (!string.IsNullOrEmpty(estatusErp)) { System.IO.File.WriteAllText(Path.Combine(Properties.Settings.Default.rutaZip, nombre + "_resCancel.txt"), estatusErp); }
                 }
                 catch (System.Exception ex)
                 {
@@ -306,8 +306,8 @@ namespace GalnoBex
                 dataResponse = validador.procesaRespuesta(wsRes, xml);
 
                 //Send NOtificación
-                string gun = proc.SendPostValidacion(dataResponse, rutaLog, wsRes, Path.Combine(Properties.Settings.Default.rutaZip, nombreRequest + "_envelopeResponse.txt"), nombre, wsRes.UUID);
-                if (!string.IsNullOrEmpty(gun)) { System.IO.File.WriteAllText(Path.Combine(Properties.Settings.Default.rutaZip, nombreRequest + "_resValidacion.txt"), gun); }
+                string estatusErp = proc.SendPostValidacion(dataResponse, rutaLog, wsRes, Path.Combine(Properties.Settings.Default.rutaZip, nombreRequest + "_envelopeResponse.txt"), nombre, wsRes.UUID);
+                if (!string.IsNullOrEmpty(estatusErp)) { System.IO.File.WriteAllText(Path.Combine(Properties.Settings.Default.rutaZip, nombreRequest + "_resValidacion.txt"), estatusErp); }
 
 
 
@@ -326,9 +326,9 @@ namespace GalnoBex
         public Respuesta TimbraDocumento(string Usuario, string Password, string TXT)
         {
             Respuesta res = new Respuesta();
-            string xmlPDF = "";
+            string zip = "";
             WS.WS ws = new WS.WS();
-            string xmlB64 = "";
+            string documento = "";
             Proceso proc = new Proceso();
             Utilerias uts = new Utilerias();
             TimbradoModel doc = new TimbradoModel();
@@ -341,7 +341,7 @@ namespace GalnoBex
                 }
                 // This operation uses Base64Decode on TXT, and the credentials are used as
                 // received.
-                xmlB64 = uts.Base64Decode(TXT);
+                documento = uts.Base64Decode(TXT);
 
 
             }
@@ -358,7 +358,7 @@ namespace GalnoBex
 
             try
             {
-                doc = proc.parseComprobante(xmlB64);
+                doc = proc.parseComprobante(documento);
             }
             catch (System.Exception ex)
             {
@@ -399,11 +399,11 @@ namespace GalnoBex
                         wsRes.XMLTimbrado = proc.agregaAddenda(wsRes.XMLTimbrado, extra.Addenda);
                     }
                     // The zip is built from the certified XML after the addenda has been appended.
-                    xmlPDF = proc.ObtenZip(Usuario, Password, wsRes.XMLTimbrado, wsRes.UUID);
+                    zip = proc.ObtenZip(Usuario, Password, wsRes.XMLTimbrado, wsRes.UUID);
                 }
 
 
-                res = proc.procesaRespuesta(wsRes, xmlPDF);
+                res = proc.procesaRespuesta(wsRes, zip);
 
             }
             catch (System.Exception ex)

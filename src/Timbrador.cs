@@ -127,7 +127,7 @@ namespace GalnoBex
                     }
                     // The PDF is fetched only on success. Otherwise pdf stays null when passed
                     // to procesaRespuestaNombre.
-                    pdf = proc.Obtenpdf(Usuario, Password, wsRes.UUID);
+                    pdf = proc.ObtenPdfConReintentos(Usuario, Password, wsRes.UUID);
                 }
                 // procesaRespuestaNombre returns a new object, so the name must be set again.
                 res = proc.procesaRespuestaNombre(wsRes, pdf);

@@ -338,7 +338,7 @@ namespace GalnoBex.Utilities
         /// Calls ObtenPdf up to 4 times and returns the first result that does not throw. If all 4
         /// attempts throw, it returns null; the outer catch is not reached by those failures.
         /// </summary>
-        public byte[] Obtenpdf(string usr, string psw, string uuid)
+        public byte[] ObtenPdfConReintentos(string usr, string psw, string uuid)
         {
             try
             {

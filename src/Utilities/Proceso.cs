@@ -615,14 +615,14 @@ namespace GalnoBex.Utilities
         /// </summary>
         private string procesaAddenda(List<string> list, List<string> listfac)
         {
-            bool Addendconformato = false;
-            bool Addendconformato2 = false;
+            bool formatoTipoAddenda = false;
+            bool formatoFactura = false;
             string addenda = string.Empty;
-            string adicomercex = string.Empty;
-            string versionconforamt = string.Empty;
+            string atributosFactura = string.Empty;
+            string versionconformat = string.Empty;
             string TipoAddenda = "";
-            string tipodocumento = string.Empty;
-            string tipoDocumentoFiscal = string.Empty;
+            string partesTipoAddenda = string.Empty;
+            string partesFactura = string.Empty;
             string noproveedor = string.Empty;
             string codigoproveedor = string.Empty;
             string nodoccomplementa = string.Empty;
@@ -632,8 +632,8 @@ namespace GalnoBex.Utilities
             string atributosmoneda = string.Empty;
             string refconformat = string.Empty;
             string detallemabe = string.Empty;
-            string destajagregar = string.Empty;
-            string obstomodconcepto = string.Empty;
+            string conceptosSelbeto = string.Empty;
+            string atributosSelbeto = string.Empty;
             string descripcionadicional = string.Empty;
             string OrdenCompra = string.Empty;
             string Remision = string.Empty;
@@ -682,32 +682,32 @@ namespace GalnoBex.Utilities
                         {
                             atributosmoneda += " tipoCambio=\"" + cadena[23] + "\"";
                             DA.AgregaDatoAdicionalGlobal("tipoCambio", cadena[23]);
-                            Addendconformato2 = true;
+                            formatoFactura = true;
                         }
                         if (!string.IsNullOrEmpty(cadena[30]))
                         {
                             refconformat += " version=\"" + cadena[30] + "\"";
-                            versionconforamt += " Version=\"" + cadena[30] + "\"";
-                            adicomercex += " version=\"" + cadena[30] + "\"";
+                            versionconformat += " Version=\"" + cadena[30] + "\"";
+                            atributosFactura += " version=\"" + cadena[30] + "\"";
                             DA.AgregaDatoAdicionalGlobal("version", cadena[30]);
                         }
                         if (!string.IsNullOrEmpty(cadena[31]))
                         {
-                            versionconforamt += " TipoAddenda=\"" + cadena[31] + "\"";
+                            versionconformat += " TipoAddenda=\"" + cadena[31] + "\"";
                             TipoAddenda = cadena[31];
-                            Addendconformato = true;
+                            formatoTipoAddenda = true;
                             DA.AgregaDatoAdicionalGlobal("TipoAddenda", cadena[31]);
                         }
                         if (!string.IsNullOrEmpty(cadena[32]))
                         {
                             refconformat += " tipoDocumento=\"" + cadena[32] + "\"";
-                            adicomercex += " tipoDocumento=\"" + cadena[32] + "\"";
+                            atributosFactura += " tipoDocumento=\"" + cadena[32] + "\"";
                             DA.AgregaDatoAdicionalGlobal("tipoDocumento", cadena[32]);
                         }
                         if (!string.IsNullOrEmpty(cadena[33]))
                         {
-                            versionconforamt += " TipoDocumentoFiscal=\"" + cadena[33] + "\"";
-                            adicomercex += " TipoDocumentoFiscal=\"" + cadena[33] + "\"";
+                            versionconformat += " TipoDocumentoFiscal=\"" + cadena[33] + "\"";
+                            atributosFactura += " TipoDocumentoFiscal=\"" + cadena[33] + "\"";
                             DA.AgregaDatoAdicionalGlobal("TipoDocumentoFiscal", cadena[33]);
                         }
                         if (!string.IsNullOrEmpty(cadena[34]))
@@ -716,12 +716,12 @@ namespace GalnoBex.Utilities
                             // before field 34 in this record for the prefix to be set. Both are on
                             // the same record, so reading order makes this hold.
                             nodoccomplementa += "<" + TipoAddenda + ":Referencias Nodocumentoentrega=\"" + cadena[34] + "\"/>\r\n";
-                            Addendconformato = true;
+                            formatoTipoAddenda = true;
                             DA.AgregaDatoAdicionalGlobal("Nodocumentoentrega", cadena[34]);
                         }
                         if (!string.IsNullOrEmpty(cadena[35]))
                         {
-                            adicomercex += " referenciaProveedor=\"" + cadena[35] + "\"";
+                            atributosFactura += " referenciaProveedor=\"" + cadena[35] + "\"";
                             DA.AgregaDatoAdicionalGlobal("referenciaProveedor", cadena[35]);
                         }
                         if (!string.IsNullOrEmpty(cadena[42]))
@@ -731,7 +731,7 @@ namespace GalnoBex.Utilities
                         }
                         if (!string.IsNullOrEmpty(cadena[49]))
                         {
-                            obstomodconcepto += " Consignatario=\"" + cadena[49] + "\"";
+                            atributosSelbeto += " Consignatario=\"" + cadena[49] + "\"";
                             DA.AgregaDatoAdicionalGlobal("Consignatario", cadena[49]);
                             // The consignee is taken from the raw line, not the escaped copy. It
                             // is later used as a database lookup key in ObtenInmex.
@@ -741,51 +741,51 @@ namespace GalnoBex.Utilities
                         {
                             if (!string.IsNullOrEmpty(cadena[50]))
                             {
-                                obstomodconcepto += " Calle=\"" + cadena[50] + "\"";
+                                atributosSelbeto += " Calle=\"" + cadena[50] + "\"";
                                 DA.AgregaDatoAdicionalGlobal("Calle", cadena[50]);
                             }
                             if (cadena.Length > 51)
                             {
                                 if (!string.IsNullOrEmpty(cadena[51]))
                                 {
-                                    obstomodconcepto += " Colonia=\"" + cadena[51] + "\"";
+                                    atributosSelbeto += " Colonia=\"" + cadena[51] + "\"";
                                     DA.AgregaDatoAdicionalGlobal("Colonia", cadena[51]);
                                 }
                                 if (cadena.Length > 52 && !string.IsNullOrEmpty(cadena[52]))
                                 {
-                                    obstomodconcepto += " Estado=\"" + cadena[52] + "\"";
+                                    atributosSelbeto += " Estado=\"" + cadena[52] + "\"";
                                     DA.AgregaDatoAdicionalGlobal("Estado", cadena[52]);
                                 }
                                 if (cadena.Length > 53 && !string.IsNullOrEmpty(cadena[53]))
                                 {
-                                    obstomodconcepto += " Pais=\"" + cadena[53] + "\"";
+                                    atributosSelbeto += " Pais=\"" + cadena[53] + "\"";
                                     comprobante.Receptor.pais = cadena[53];
                                     DA.AgregaDatoAdicionalGlobal("Pais", cadena[53]);
                                 }
                                 if (cadena.Length > 54 && !string.IsNullOrEmpty(cadena[54]))
                                 {
-                                    obstomodconcepto += " OrdenCompra=\"" + cadena[54] + "\"";
+                                    atributosSelbeto += " OrdenCompra=\"" + cadena[54] + "\"";
                                     DA.AgregaDatoAdicionalGlobal("OrdenCompra", cadena[54]);
                                     OrdenCompra = cadena[54];
                                 }
                                 if (cadena.Length > 55 && !string.IsNullOrEmpty(cadena[55]))
                                 {
-                                    obstomodconcepto += " Incoterms=\"" + cadena[55] + "\"";
+                                    atributosSelbeto += " Incoterms=\"" + cadena[55] + "\"";
                                     DA.AgregaDatoAdicionalGlobal("Incoterms", cadena[55]);
                                 }
                                 if (cadena.Length > 56 && !string.IsNullOrEmpty(cadena[56]))
                                 {
-                                    obstomodconcepto += " TotalTN=\"" + cadena[56] + "\"";
+                                    atributosSelbeto += " TotalTN=\"" + cadena[56] + "\"";
                                     DA.AgregaDatoAdicionalGlobal("TotalTN", cadena[56]);
                                 }
                                 if (cadena.Length > 57 && !string.IsNullOrEmpty(cadena[57]))
                                 {
-                                    obstomodconcepto += " TotalPzas=\"" + cadena[57] + "\"";
+                                    atributosSelbeto += " TotalPzas=\"" + cadena[57] + "\"";
                                     DA.AgregaDatoAdicionalGlobal("TotalPzas", cadena[57]);
                                 }
                                 if (cadena.Length > 58 && !string.IsNullOrEmpty(cadena[58]))
                                 {
-                                    obstomodconcepto += " ValorFOB=\"" + cadena[58] + "\"";
+                                    atributosSelbeto += " ValorFOB=\"" + cadena[58] + "\"";
                                     // Money fields are parsed with the current culture and shown
                                     // with "{0:N}" and two decimals. For example "1234.5" becomes
                                     // "1,234.50" under a culture that uses "." for decimals.
@@ -794,29 +794,29 @@ namespace GalnoBex.Utilities
                                 }
                                 if (cadena.Length > 59 && !string.IsNullOrEmpty(cadena[59]))
                                 {
-                                    obstomodconcepto += " ValorFlete=\"" + cadena[59] + "\"";
+                                    atributosSelbeto += " ValorFlete=\"" + cadena[59] + "\"";
                                     imp = decimal.Parse(cadena[59]);
                                     DA.AgregaDatoAdicionalGlobal("ValorFlete", string.Format("{0:N}", imp));
                                 }
                                 if (cadena.Length > 60 && !string.IsNullOrEmpty(cadena[60]))
                                 {
-                                    obstomodconcepto += " ValorCFR=\"" + cadena[60] + "\"";
+                                    atributosSelbeto += " ValorCFR=\"" + cadena[60] + "\"";
                                     imp = decimal.Parse(cadena[60]);
                                     DA.AgregaDatoAdicionalGlobal("ValorCFR", string.Format("{0:N}", imp));
                                 }
                                 if (cadena.Length > 61 && !string.IsNullOrEmpty(cadena[61]))
                                 {
-                                    obstomodconcepto += " PaisOrigen=\"" + cadena[61] + "\"";
+                                    atributosSelbeto += " PaisOrigen=\"" + cadena[61] + "\"";
                                     DA.AgregaDatoAdicionalGlobal("PaisOrigen", cadena[61]);
                                 }
                                 if (cadena.Length > 62 && !string.IsNullOrEmpty(cadena[62]))
                                 {
-                                    obstomodconcepto += " VIA=\"" + cadena[62] + "\"";
+                                    atributosSelbeto += " VIA=\"" + cadena[62] + "\"";
                                     DA.AgregaDatoAdicionalGlobal("VIA", cadena[62]);
                                 }
                                 if (cadena.Length > 63 && !string.IsNullOrEmpty(cadena[63]))
                                 {
-                                    obstomodconcepto += " Seguro=\"" + cadena[63] + "\"";
+                                    atributosSelbeto += " Seguro=\"" + cadena[63] + "\"";
                                     imp = decimal.Parse(cadena[63]);
                                     DA.AgregaDatoAdicionalGlobal("Seguro", string.Format("{0:N}", imp));
                                 }
@@ -824,7 +824,7 @@ namespace GalnoBex.Utilities
                                 {
                                     if (!string.IsNullOrEmpty(cadena[64]))
                                     {
-                                        obstomodconcepto += " Remision=\"" + cadena[64] + "\"";
+                                        atributosSelbeto += " Remision=\"" + cadena[64] + "\"";
                                         DA.AgregaDatoAdicionalGlobal("remision", cadena[64]);
                                         Remision = cadena[64];
                                     }
@@ -833,13 +833,13 @@ namespace GalnoBex.Utilities
                                 {
                                     if (!string.IsNullOrEmpty(cadena[65]))
                                     {
-                                        obstomodconcepto += " NumeroCliente=\"" + cadena[65] + "\"";
+                                        atributosSelbeto += " NumeroCliente=\"" + cadena[65] + "\"";
                                         DA.AgregaDatoAdicionalGlobal("NumeroCliente", cadena[65]);
                                         numerocliente = cadena[65];
                                     }
                                     if (cadena.Length > 66 && !string.IsNullOrEmpty(cadena[66]))
                                     {
-                                        obstomodconcepto += " NumeroConsignatario=\"" + cadena[66] + "\"";
+                                        atributosSelbeto += " NumeroConsignatario=\"" + cadena[66] + "\"";
                                         DA.AgregaDatoAdicionalGlobal("NumeroConsignatario", cadena[66]);
                                     }
                                 }
@@ -868,11 +868,11 @@ namespace GalnoBex.Utilities
                     {
                         // Each linadd line opens a line element in all four layouts at once. Only
                         // the layout chosen later is used.
-                        destajagregar += "<concepto";
+                        conceptosSelbeto += "<concepto";
                         detallemabe += "<renmeno:Detalle";
-                        tipodocumento += "<" + TipoAddenda + ":Parte";
-                        tipoDocumentoFiscal += "<part";
-                        string cabezeralinea = "";
+                        partesTipoAddenda += "<" + TipoAddenda + ":Parte";
+                        partesFactura += "<part";
+                        string referenciasParte = "";
                         if (!string.IsNullOrEmpty(cadena[1]))
                         {
                             // The invoice line is matched by line number (field 1), compared
@@ -887,8 +887,8 @@ namespace GalnoBex.Utilities
                                     // The same quantity is written three ways: raw, rounded to an
                                     // integer (12.6 becomes "13") and with two decimals (12.6
                                     // becomes "12.60").
-                                    tipodocumento += " cantidad=\"" + decimal.Parse(factura[3]).ToString("0") + "\"";
-                                    tipoDocumentoFiscal += " cantidad=\"" + decimal.Parse(factura[3]).ToString("0.00") + "\"";
+                                    partesTipoAddenda += " cantidad=\"" + decimal.Parse(factura[3]).ToString("0") + "\"";
+                                    partesFactura += " cantidad=\"" + decimal.Parse(factura[3]).ToString("0.00") + "\"";
                                 }
                                 if (!string.IsNullOrEmpty(factura[2]))
                                 {
@@ -898,150 +898,150 @@ namespace GalnoBex.Utilities
                                 if (!string.IsNullOrEmpty(factura[7]))
                                 {
                                     detallemabe += " importeSinIva=\"" + factura[7] + "\"";
-                                    tipoDocumentoFiscal += " montoDeLinea=\"" + factura[7] + "\"";
+                                    partesFactura += " montoDeLinea=\"" + factura[7] + "\"";
                                 }
 
 
                                 if (!string.IsNullOrEmpty(factura[6]))
                                 {
                                     detallemabe += " precioSinIva=\"" + factura[6] + "\"";
-                                    tipoDocumentoFiscal += " precioUnitario=\"" + factura[6] + "\"";
+                                    partesFactura += " precioUnitario=\"" + factura[6] + "\"";
                                 }
                             }
                             if (!string.IsNullOrEmpty(cadena[1]))
                             {
                                 detallemabe += " noLineaArticulo=\"" + cadena[1] + "\"";
-                                tipodocumento += " consecutivo=\"" + cadena[1] + "\"";
+                                partesTipoAddenda += " consecutivo=\"" + cadena[1] + "\"";
                             }
                         }
                         if (!string.IsNullOrEmpty(cadena[7]))
                         {
-                            tipodocumento += " OrdenCompra=\"" + cadena[7] + "\"";
-                            cabezeralinea += " ordenCompra=\"" + cadena[7] + "\"";
+                            partesTipoAddenda += " OrdenCompra=\"" + cadena[7] + "\"";
+                            referenciasParte += " ordenCompra=\"" + cadena[7] + "\"";
                         }
 
                         if (!string.IsNullOrEmpty(cadena[12]))
                         {
-                            tipodocumento += " descripcion=\"" + cadena[12] + "\"";
+                            partesTipoAddenda += " descripcion=\"" + cadena[12] + "\"";
                             detallemabe += " descripcion=\"" + cadena[12] + "\"";
 
                         }
                         if (!string.IsNullOrEmpty(cadena[19]))
                         {
-                            tipoDocumentoFiscal += " numero=\"" + cadena[19] + "\"";
+                            partesFactura += " numero=\"" + cadena[19] + "\"";
 
                         }
                         if (!string.IsNullOrEmpty(cadena[16]))
                         {
-                            tipodocumento += " unidad=\"" + cadena[16] + "\"";
+                            partesTipoAddenda += " unidad=\"" + cadena[16] + "\"";
                             detallemabe += " unidad=\"" + cadena[16] + "\"";
-                            tipoDocumentoFiscal += " unidadDeMedida=\"" + cadena[16] + "\"";
+                            partesFactura += " unidadDeMedida=\"" + cadena[16] + "\"";
                         }
                         if (!string.IsNullOrEmpty(cadena[17]))
                         {
                             detallemabe += " importeConIva=\"" + cadena[17] + "\"";
-                            tipodocumento += " importe=\"" + cadena[17] + "\"";
+                            partesTipoAddenda += " importe=\"" + cadena[17] + "\"";
                         }
                         if (!string.IsNullOrEmpty(cadena[18]))
                         {
                             detallemabe += " precioConIva=\"" + cadena[18] + "\"";
-                            tipodocumento += " valorUnitario=\"" + cadena[18] + "\"";
+                            partesTipoAddenda += " valorUnitario=\"" + cadena[18] + "\"";
                         }
                         if (!string.IsNullOrEmpty(cadena[20]))
                         {
-                            cabezeralinea += " billOfLading=\"" + cadena[20] + "\"";
-                            Addendconformato2 = true;
+                            referenciasParte += " billOfLading=\"" + cadena[20] + "\"";
+                            formatoFactura = true;
                         }
                         if (!string.IsNullOrEmpty(cadena[21]))
                         {
-                            cabezeralinea += " packingList=\"" + cadena[21] + "\"";
-                            Addendconformato2 = true;
+                            referenciasParte += " packingList=\"" + cadena[21] + "\"";
+                            formatoFactura = true;
                         }
                         if (!string.IsNullOrEmpty(cadena[22]))
                         {
-                            cabezeralinea += " asn=\"" + cadena[22] + "\"";
-                            Addendconformato2 = true;
+                            referenciasParte += " asn=\"" + cadena[22] + "\"";
+                            formatoFactura = true;
                         }
                         if (!string.IsNullOrEmpty(cadena[25]))
                         {
-                            destajagregar += " Empaque=\"" + cadena[25] + "\"";
+                            conceptosSelbeto += " Empaque=\"" + cadena[25] + "\"";
                         }
                         if (cadena.Length > 26)
                         {
                             if (!string.IsNullOrEmpty(cadena[26]))
                             {
-                                destajagregar += " NumerodeParte=\"" + cadena[26] + "\"";
+                                conceptosSelbeto += " NumerodeParte=\"" + cadena[26] + "\"";
                             }
                             if (cadena.Length > 27 && !string.IsNullOrEmpty(cadena[27]))
                             {
-                                destajagregar += " PartidaOrdenCompra=\"" + cadena[27] + "\"";
+                                conceptosSelbeto += " PartidaOrdenCompra=\"" + cadena[27] + "\"";
                             }
                             if (cadena.Length > 28 && !string.IsNullOrEmpty(cadena[28]))
                             {
-                                destajagregar += " FraccionArancelaria=\"" + cadena[28] + "\"";
+                                conceptosSelbeto += " FraccionArancelaria=\"" + cadena[28] + "\"";
                             }
                             if (cadena.Length > 29 && !string.IsNullOrEmpty(cadena[29]))
                             {
-                                destajagregar += " Origen=\"" + cadena[29] + "\"";
+                                conceptosSelbeto += " Origen=\"" + cadena[29] + "\"";
                             }
                             if (cadena.Length > 30 && !string.IsNullOrEmpty(cadena[30]))
                             {
-                                destajagregar += " Ancho=\"" + cadena[30] + "\"";
+                                conceptosSelbeto += " Ancho=\"" + cadena[30] + "\"";
                             }
 
                             if (cadena.Length > 31 && !string.IsNullOrEmpty(cadena[31]))
                             {
-                                destajagregar += " Largo=\"" + cadena[31] + "\"";
+                                conceptosSelbeto += " Largo=\"" + cadena[31] + "\"";
                             }
                             if (cadena.Length > 32 && !string.IsNullOrEmpty(cadena[32]))
                             {
-                                destajagregar += " Espesor=\"" + cadena[32] + "\"";
+                                conceptosSelbeto += " Espesor=\"" + cadena[32] + "\"";
                             }
                             if (cadena.Length > 33 && !string.IsNullOrEmpty(cadena[33]))
                             {
-                                destajagregar += " Presentacion=\"" + cadena[33] + "\"";
+                                conceptosSelbeto += " Presentacion=\"" + cadena[33] + "\"";
                             }
                             if (cadena.Length > 34 && !string.IsNullOrEmpty(cadena[34]))
                             {
-                                destajagregar += " Acero=\"" + cadena[34] + "\"";
+                                conceptosSelbeto += " Acero=\"" + cadena[34] + "\"";
                             }
                             if (cadena.Length > 35 && !string.IsNullOrEmpty(cadena[35]))
                             {
-                                destajagregar += " Acabado=\"" + cadena[35] + "\"";
+                                conceptosSelbeto += " Acabado=\"" + cadena[35] + "\"";
                             }
                             if (cadena.Length > 36 && !string.IsNullOrEmpty(cadena[36]))
                             {
-                                destajagregar += " Recubrimiento=\"" + cadena[36] + "\"";
+                                conceptosSelbeto += " Recubrimiento=\"" + cadena[36] + "\"";
                             }
                         }
                         // The line element is closed with the references child when it has any,
                         // and left empty otherwise.
-                        tipoDocumentoFiscal += ">\r\n";
-                        if (!string.IsNullOrEmpty(cabezeralinea))
+                        partesFactura += ">\r\n";
+                        if (!string.IsNullOrEmpty(referenciasParte))
                         {
-                            cabezeralinea = "<references " + cabezeralinea + "/>";
-                            tipoDocumentoFiscal += "\r\n" + cabezeralinea + "\r\n";
-                            tipoDocumentoFiscal += "</part>\r\n";
+                            referenciasParte = "<references " + referenciasParte + "/>";
+                            partesFactura += "\r\n" + referenciasParte + "\r\n";
+                            partesFactura += "</part>\r\n";
                         }
                         else
                         {
-                            tipoDocumentoFiscal += "</part>\r\n";
+                            partesFactura += "</part>\r\n";
                         }
 
-                        destajagregar += "/>\r\n";
+                        conceptosSelbeto += "/>\r\n";
                         detallemabe += "/>\r\n";
-                        tipodocumento += "/>\r\n";
+                        partesTipoAddenda += "/>\r\n";
                     }
                 }
                 // Any header extras (fields 49 and up) or any descadd text choose this layout,
                 // even if other layouts also have data.
-                if (!string.IsNullOrEmpty(obstomodconcepto) || !string.IsNullOrEmpty(descripcionadicional))
+                if (!string.IsNullOrEmpty(atributosSelbeto) || !string.IsNullOrEmpty(descripcionadicional))
                 {
-                    addenda += "<adendaSelbeto" + obstomodconcepto + ">\r\n";
+                    addenda += "<adendaSelbeto" + atributosSelbeto + ">\r\n";
                     addenda += descripcionadicional;
                     addenda += "<Conceptos>\r\n\t";
 
-                    addenda += destajagregar;
+                    addenda += conceptosSelbeto;
                     addenda += "</Conceptos>\r\n\t";
                     addenda += "</adendaSelbeto>\r\n\t";
                     //include aqui la addenda de detallista
@@ -1084,7 +1084,7 @@ namespace GalnoBex.Utilities
                         AddendaDetallista += "\r\n\t</detallista:detallista>";
                     }
                 }
-                else if (!string.IsNullOrEmpty(refconformat) && !Addendconformato)
+                else if (!string.IsNullOrEmpty(refconformat) && !formatoTipoAddenda)
                 {
                     addenda = addenda + "<renmeno:Factura fecha=\"" + comprobante.Fecha.ToString("yyyy-MM-dd") + "\" folio=\"" + comprobante.Folio + "\"" + refconformat + " xmlns:renmeno=\"http://recepcionfe.torveria.com/cfd/addenda/v1\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"\r\n\t\t              xsi:schemaLocation=\"http://recepcionfe.torveria.com/cfd/addenda/v1 http://recepcionfe.torveria.com/cfd/addenda/v1/mabev1.xsd\">\r\n";
                     addenda += tipomoneda;
@@ -1131,34 +1131,34 @@ namespace GalnoBex.Utilities
                     addenda = addenda + "<renmeno:Total importe=\"" + comprobante.Total + "\"/>\r\n\t";
                     addenda += "</renmeno:Factura>\r\n\t";
                 }
-                else if (Addendconformato2)
+                else if (formatoFactura)
                 {
-                    addenda = addenda + "<factura" + adicomercex + ">\r\n";
+                    addenda = addenda + "<factura" + atributosFactura + ">\r\n";
                     if (!string.IsNullOrEmpty(atributosmoneda))
                     {
                         addenda = addenda + "<moneda" + atributosmoneda + "/>\r\n";
                     }
                     addenda = addenda + "<proveedor " + idProveedor + " nombre=\"" + comprobante.Emisor.Nombre + "\" rfc=\"" + comprobante.Emisor.Rfc + "\" />\r\n";
                     addenda = addenda + "<destino " + plantacodigo + " nombre=\"" + comprobante.Receptor.Nombre + "\" />\r\n";
-                    if (!string.IsNullOrEmpty(tipodocumento))
+                    if (!string.IsNullOrEmpty(partesTipoAddenda))
                     {
                         addenda += "<partes>\r\n\t";
-                        addenda += tipoDocumentoFiscal;
+                        addenda += partesFactura;
                         addenda += "</partes>\r\n\t";
                     }
                     addenda += "</factura>\r\n\t";
                 }
-                else if (Addendconformato)
+                else if (formatoTipoAddenda)
                 {
                     // The prefix comes from TipoAddenda. ObtenXML only declares it on the root for
                     // the prefixes it lists.
-                    addenda = addenda + "<" + TipoAddenda + ":Factura" + versionconforamt + ">\r\n";
+                    addenda = addenda + "<" + TipoAddenda + ":Factura" + versionconformat + ">\r\n";
                     addenda = addenda + "<" + TipoAddenda + ":Proveedor " + noproveedor + "/>\r\n";
                     addenda += nodoccomplementa;
-                    if (!string.IsNullOrEmpty(tipodocumento))
+                    if (!string.IsNullOrEmpty(partesTipoAddenda))
                     {
                         addenda = addenda + "<" + TipoAddenda + ":Partes>\r\n\t";
-                        addenda += tipodocumento;
+                        addenda += partesTipoAddenda;
                         addenda = addenda + "</" + TipoAddenda + ":Partes>\r\n\t";
                     }
                     addenda = addenda + "</" + TipoAddenda + ":Factura>\r\n\t";

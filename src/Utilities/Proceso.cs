@@ -877,10 +877,10 @@ namespace GalnoBex.Utilities
                         {
                             // The invoice line is matched by line number (field 1), compared
                             // case-insensitively on the linfac side.
-                            var line2 = listfac.FirstOrDefault(l => l.Split('~')[0].ToLower().Equals("linfac") && l.Split('~')[1].ToLower().Equals(cadena[1]));
-                            if (!string.IsNullOrEmpty(line2))
+                            var lineaLinfac = listfac.FirstOrDefault(l => l.Split('~')[0].ToLower().Equals("linfac") && l.Split('~')[1].ToLower().Equals(cadena[1]));
+                            if (!string.IsNullOrEmpty(lineaLinfac))
                             {
-                                string[] factura = line2.Split('~');
+                                string[] factura = lineaLinfac.Split('~');
                                 if (!string.IsNullOrEmpty(factura[3]))
                                 {
                                     detallemabe += " cantidad=\"" + factura[3] + "\"";
@@ -2390,8 +2390,8 @@ namespace GalnoBex.Utilities
         private void procesaConceptos(List<string> list)
         {
             List<ComprobanteConcepto> conceptos = new List<ComprobanteConcepto>();
-            List<ComprobanteConceptoImpuestosTraslado> ContraTraslados = new List<ComprobanteConceptoImpuestosTraslado>();
-            List<ComprobanteConceptoImpuestosRetencion> ContraRetenciones = new List<ComprobanteConceptoImpuestosRetencion>();
+            List<ComprobanteConceptoImpuestosTraslado> TrasladosConcepto = new List<ComprobanteConceptoImpuestosTraslado>();
+            List<ComprobanteConceptoImpuestosRetencion> RetencionesConcepto = new List<ComprobanteConceptoImpuestosRetencion>();
             List<ComprobanteConceptoInformacionAduanera> Aduanas = new List<ComprobanteConceptoInformacionAduanera>();
             ComprobanteConcepto con;
             foreach (string line in list)
@@ -2405,19 +2405,19 @@ namespace GalnoBex.Utilities
                     // attached and the DA concept is closed before the new one opens.
                     if (conceptos.Count > 0)
                     {
-                        if (ContraTraslados.Count > 0 || ContraRetenciones.Count > 0) {
+                        if (TrasladosConcepto.Count > 0 || RetencionesConcepto.Count > 0) {
                             ComprobanteConceptoImpuestos impuestos = new ComprobanteConceptoImpuestos();
-                            if (ContraRetenciones.Count > 0)
+                            if (RetencionesConcepto.Count > 0)
                             {
-                                impuestos.Retenciones = ContraRetenciones.ToArray();
-                                ContraRetenciones = null;
-                                ContraRetenciones = new List<ComprobanteConceptoImpuestosRetencion>();
+                                impuestos.Retenciones = RetencionesConcepto.ToArray();
+                                RetencionesConcepto = null;
+                                RetencionesConcepto = new List<ComprobanteConceptoImpuestosRetencion>();
                             }
-                            if (ContraTraslados.Count > 0)
+                            if (TrasladosConcepto.Count > 0)
                             {
-                                impuestos.Traslados = ContraTraslados.ToArray();
-                                ContraTraslados = null;
-                                ContraTraslados = new List<ComprobanteConceptoImpuestosTraslado>();
+                                impuestos.Traslados = TrasladosConcepto.ToArray();
+                                TrasladosConcepto = null;
+                                TrasladosConcepto = new List<ComprobanteConceptoImpuestosTraslado>();
                                 
                             }
                             conceptos.LastOrDefault().Impuestos = impuestos;                            
@@ -2438,13 +2438,13 @@ namespace GalnoBex.Utilities
                     }              
                     // The matching linadd line (same line number, trimmed) adds extra data to the
                     // concept DA has just opened.
-                    var lineamex = list.Where(a => a.Split('~')[0].ToLower().Equals("linadd")).ToList();
-                    if (lineamex != null && lineamex.Count > 0)
+                    var lineasLinadd = list.Where(a => a.Split('~')[0].ToLower().Equals("linadd")).ToList();
+                    if (lineasLinadd != null && lineasLinadd.Count > 0)
                     {
-                        string line2= lineamex.FirstOrDefault(l => l.Split('~')[1].Trim() == cadena[1].Trim());
-                        if (!string.IsNullOrEmpty(line2))
+                        string lineaLinadd= lineasLinadd.FirstOrDefault(l => l.Split('~')[1].Trim() == cadena[1].Trim());
+                        if (!string.IsNullOrEmpty(lineaLinadd))
                         {
-                            procesaConceptoSelbeto(line2);
+                            procesaConceptoSelbeto(lineaLinadd);
                         }                        
                     }
                     if (!string.IsNullOrEmpty(cadena[2]))
@@ -2528,7 +2528,7 @@ namespace GalnoBex.Utilities
                         {
                             retencion.Importe = decimal.Parse(decimal.Parse(cadena[8]).ToString("0.00"));
                         }
-                        ContraRetenciones.Add(retencion);
+                        RetencionesConcepto.Add(retencion);
                         retencion = null;
                     }
                     else
@@ -2542,18 +2542,18 @@ namespace GalnoBex.Utilities
                         if (!string.IsNullOrEmpty(cadena[5]))
                         {
                             traslado.Impuesto = cadena[5];
-                            DA.AgregaDatoAdicionalConcepto("impuesto", traslado.Impuesto.ToString());
+                            DA.AgregaDatoAdicionalConcepto("impuesto", traslado.Impuesto);
                         }
                         if (!string.IsNullOrEmpty(cadena[6]))
                         {
                             traslado.TipoFactor = cadena[6];
-                            DA.AgregaDatoAdicionalConcepto("tipofactor", traslado.TipoFactor.ToString());
+                            DA.AgregaDatoAdicionalConcepto("tipofactor", traslado.TipoFactor);
                         }
                         if (!string.IsNullOrEmpty(cadena[7]))
                         {
                             traslado.TasaOCuota = cadena[7];
                             traslado.TasaOCuotaSpecified = true;
-                            DA.AgregaDatoAdicionalConcepto("tasaocuota", traslado.TasaOCuota.ToString());
+                            DA.AgregaDatoAdicionalConcepto("tasaocuota", traslado.TasaOCuota);
                         }
                         if (!string.IsNullOrEmpty(cadena[8]))
                         {
@@ -2561,7 +2561,7 @@ namespace GalnoBex.Utilities
                             traslado.ImporteSpecified = true;
                             DA.AgregaDatoAdicionalConcepto("importe", String.Format("{0:n}", traslado.Importe));
                         }
-                        ContraTraslados.Add(traslado);
+                        TrasladosConcepto.Add(traslado);
                         traslado = null;
                     }
                 }
@@ -2596,20 +2596,20 @@ namespace GalnoBex.Utilities
             // Closes the DA concept left open by the last linfac, then flushes the pending taxes
             // and customs data into the last concept.
             DA.CierraConcepto();
-            if (ContraTraslados.Count > 0 || ContraRetenciones.Count > 0)
+            if (TrasladosConcepto.Count > 0 || RetencionesConcepto.Count > 0)
             {
                 if (conceptos.Count > 0)
                 {
                     ComprobanteConceptoImpuestos impuestos = new ComprobanteConceptoImpuestos();
-                    if (ContraRetenciones.Count > 0)
+                    if (RetencionesConcepto.Count > 0)
                     {
-                        impuestos.Retenciones = ContraRetenciones.ToArray();
-                        ContraRetenciones = null;
+                        impuestos.Retenciones = RetencionesConcepto.ToArray();
+                        RetencionesConcepto = null;
                     }
-                    if (ContraTraslados.Count > 0)
+                    if (TrasladosConcepto.Count > 0)
                     {
-                        impuestos.Traslados = ContraTraslados.ToArray();
-                        ContraTraslados = null;
+                        impuestos.Traslados = TrasladosConcepto.ToArray();
+                        TrasladosConcepto = null;
                     }
                     conceptos.LastOrDefault().Impuestos = impuestos;
                 }

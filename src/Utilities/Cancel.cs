@@ -26,7 +26,6 @@ namespace GalnoBex.Utilities
         public RespuestaCancelacionNombre procesaRespuestaNombre(respuestaCancelacion res)
         {
             RespuestaCancelacionNombre Respuesta = new RespuestaCancelacionNombre();
-            Proceso c = new Proceso();
             Utilerias u = new Utilerias();
             try
             {

@@ -51,13 +51,12 @@ namespace GalnoBex.Utilities
         }
 
         /// <summary>
-        /// Encripta un base 64 a AES
+        /// Encripta un texto a AES
         /// </summary>
-        /// <param name="base64Encode">texto plano en base 64</param>
+        /// <param name="plainText">texto plano</param>
         /// <returns>Encriptado AES</returns>
-        public string AESEncrypt(string base64Encode)
+        public string AESEncrypt(string plainText)
         {
-            string encrypedData = null;
             try
             {
                 using (AesCryptoServiceProvider aes = new AesCryptoServiceProvider())
@@ -65,7 +64,7 @@ namespace GalnoBex.Utilities
                     aes.Key = Encoding.UTF8.GetBytes(Settings.Default.key);
                     aes.Mode = CipherMode.ECB;
                     aes.Padding = PaddingMode.PKCS7;
-                    return Convert.ToBase64String(AESCrypto(CryptoOperation.ENCRYPT, aes, Encoding.UTF8.GetBytes(base64Encode)));
+                    return Convert.ToBase64String(AESCrypto(CryptoOperation.ENCRYPT, aes, Encoding.UTF8.GetBytes(plainText)));
                 }
             }
             catch (Exception e)
@@ -81,7 +80,6 @@ namespace GalnoBex.Utilities
         /// <returns>Encriptado AES</returns>
         public string AESEncrypt(byte[] doc)
         {
-            string encrypedData = null;
             try
             {
                 using (AesCryptoServiceProvider aes = new AesCryptoServiceProvider())
@@ -104,7 +102,6 @@ namespace GalnoBex.Utilities
         /// <returns>texto plano</returns>
         public string AESDecrypt(string base64Encode)
         {
-            string encrypedData = null;
             try
             {
                 using (AesCryptoServiceProvider aes = new AesCryptoServiceProvider())
@@ -152,12 +149,12 @@ namespace GalnoBex.Utilities
 
         #region Internos
 
-        internal String Decode(String tXT)
+        internal String Decode(String texto)
         {
             String Salida = String.Empty;
             try
             {
-                Salida = AESDecrypt(tXT);
+                Salida = AESDecrypt(texto);
             }
             catch (Exception ex)
             {

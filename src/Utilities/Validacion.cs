@@ -70,7 +70,7 @@ namespace GalnoBex.Utilities
             return result;
         }
 
-        internal respuestaValidacion ValidaComprobante(string usuario, string password, string xML)
+        internal respuestaValidacion ValidaComprobante(string usuario, string password, string xml)
         {
             WS.WS ws = new WS.WS();
             respuestaValidacion res = new respuestaValidacion();
@@ -90,7 +90,7 @@ namespace GalnoBex.Utilities
                     }
 
                     ws.Timeout = 120000000;
-                    res = ws.ValidaComprobante(usuario, password, xML, extra);
+                    res = ws.ValidaComprobante(usuario, password, xml, extra);
                     intentos = 3;
                 }
                 catch (Exception e)

@@ -207,12 +207,12 @@ namespace GalnoBex.Utilities
         /// to an element changes it for every later use.
         /// </summary>
         public static string[] ErrorInesperado = new string[] { "99", "Error Inesperado." };
-        public static string[] ErrorInesperadoCanccelacion = new string[] { "98", "Ocurrio un problema al cancelar el documento." };
+        public static string[] ErrorInesperadoCancelacion = new string[] { "98", "Ocurrio un problema al cancelar el documento." };
         public static string[] DatosAccesoIncorrectos = new string[] { "10", "Datos de acceso incorrectos." };
         public static string[] UsuarioBloqueado = new string[] { "101", "El usuario esta bloqueado." };
         public static string[] ClienteBloqueado = new string[] { "102", "La cuenta esta bloqueada." };
         public static string[] UsuarioVacio = new string[] { "103", "El usuario no es valido." };
-        public static string[] PasswordioVacio = new string[] { "104", "El password no es valido." };
+        public static string[] PasswordVacio = new string[] { "104", "El password no es valido." };
         public static string[] PasswordIgual = new string[] { "105", "El password no puede ser el mismo." };
         public static string[] ErrorenDB = new string[] { "106", "Ocurrio un error al consultar la base de datos." };
         public static string[] NoTimbresDisponibles = new string[] { "11", "No cuentas con Timbres Disponibles." };
@@ -277,7 +277,7 @@ namespace GalnoBex.Utilities
         public static string[] FechaEmision = new string[] { "403", "La fecha de emisión no es posterior al 01 de enero de 2012." };
 
         public static string[] Autenticacion = new string[] { "501", "Autenticación no válida." };
-        public static string[] CFDITimbrePrevio2 = new string[] { "603", "El CFDI no contiene un timbre previo." };
+        public static string[] CFDISinTimbrePrevio = new string[] { "603", "El CFDI no contiene un timbre previo." };
         public static string[] NoRegistroFecha = new string[] { "702", "No ha registrado el RFC emisor bajo la cuenta de Finkok." };
         public static string[] Suspendida = new string[] { "703", "Cuenta suspendida."};
         public static string[] LlavePrivada = new string[] { "704", "Error con la contraseña de la llave Privada."};
@@ -301,11 +301,11 @@ namespace GalnoBex.Utilities
         /// separate them has to use index 0.
         /// </summary>
         public static string[] ErrorAccesoDB = new string[] { "251", "Error de acceso a la base de datos de timbrado."};
-        public static string[] ErrorPrecesoTimbrado = new string[] { "252", " Error en el proceso de timbrado."};
+        public static string[] ErrorProcesoTimbrado = new string[] { "252", " Error en el proceso de timbrado."};
 
         public static string[] CertificadoExpiro = new string[] { "350", " Certificado SAT expiró."};
         public static string[] ErrorAccesoDB2 = new string[] { "351", " Error de acceso a la base de datos de timbrado."};
-        public static string[] ErrorPrecesoTimbrado2 = new string[] { "352", "  Error en el proceso de timbrado."};
+        public static string[] ErrorProcesoTimbrado2 = new string[] { "352", "  Error en el proceso de timbrado."};
 
         public static string[] AccesoDenegado = new string[] { "804", "El usuario no tiene permiso para timbrar con el RFC especificado."};
         public static string[] SelloYaTimbrado = new string[] { "506", "El sello del comprobante ya fue timbrado."};

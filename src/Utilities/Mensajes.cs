@@ -55,8 +55,7 @@ namespace GalnoBex.Utilities
         /// </summary>
         public static string MensajeRecuperarPassword(string Nombre, string Usuario, string Password, string Liga)
         {
-            string msj = @"<font face=""Arial""><b> " + WebUtility.HtmlEncode(Nombre) + " </b><br>" + "Estimado Usuario:<br>" + "Le informamos que su nueva contraseña para el TimbradoWS es : " + WebUtility.HtmlEncode(Password) + ".<br>" + "Usuario:" + WebUtility.HtmlEncode(Usuario) + ".<br>" + "<br>" + "Puede ingresar a la siguiente dirección:.<br>" + "<a>" + WebUtility.HtmlEncode(Liga) + "</a>" + "<br>" + "<br>" + "<br>" + "Gracias por su atención.<br>" + "<a href=\"TimbradoWS\" target=\"_blank\" rel=\"noopener noreferrer\">TimbradoWS</a>. </b>";
-            return msj;
+            return @"<font face=""Arial""><b> " + WebUtility.HtmlEncode(Nombre) + " </b><br>" + "Estimado Usuario:<br>" + "Le informamos que su nueva contraseña para el TimbradoWS es : " + WebUtility.HtmlEncode(Password) + ".<br>" + "Usuario:" + WebUtility.HtmlEncode(Usuario) + ".<br>" + "<br>" + "Puede ingresar a la siguiente dirección:.<br>" + "<a>" + WebUtility.HtmlEncode(Liga) + "</a>" + "<br>" + "<br>" + "<br>" + "Gracias por su atención.<br>" + "<a href=\"TimbradoWS\" target=\"_blank\" rel=\"noopener noreferrer\">TimbradoWS</a>. </b>";
         }
         public static string MensajeReenviaPassword(string Nombre, string Usuario, string Password, string razon, string Liga)
         {
@@ -135,10 +134,7 @@ namespace GalnoBex.Utilities
         /// </summary>
         public static string GetRechazoProveedor(string nombre)
         {
-            string html;
-            html = string.Empty;
-            html = "";
-            html = html + "<table width='600'border='1' align=''>" +
+            return "<table width='600'border='1' align=''>" +
                 "<tr>" +
                 "<td width='600'>" +
                 "<center> <img src='http://testing.portal.example/PortalDemo/Imagenes/logo-rechazo.jpg' width=300 height=90/></center>" +
@@ -166,7 +162,6 @@ namespace GalnoBex.Utilities
                 "</table>";
 
 
-            return html;
         }
 
         /// <summary>
@@ -176,12 +171,11 @@ namespace GalnoBex.Utilities
         public static string CuerpoAceptaSolicitud(string UuId, string Usuario, string Liga)
         {
 
-            string msj = "<font face=\"Arial\">Estimado " + WebUtility.HtmlEncode(Usuario) +
+            return "<font face=\"Arial\">Estimado " + WebUtility.HtmlEncode(Usuario) +
                 ":<br>Le informamos ha sido aprobada la solicitud de cancelación del Comprobante Fiscal Digital con Folio Fiscal: " + WebUtility.HtmlEncode(UuId) + "." +
                 "<br>" + "<br>Puedes consultar más detalle en el sitio:.<br>" + "<a>" + WebUtility.HtmlEncode(Liga) + "</a>" +
 
                 "<br>" + "<br>" + "<br>" + "Gracias por su atencion.";
-            return msj;
         }
 
         /// <summary>
@@ -190,12 +184,11 @@ namespace GalnoBex.Utilities
         /// </summary>
         public static string CuerpoRechazaSolicitud(string UuId, string Usuario, string Liga)
         {
-            string msj = "<font face=\"Arial\">Estimado " + WebUtility.HtmlEncode(Usuario) +
+            return "<font face=\"Arial\">Estimado " + WebUtility.HtmlEncode(Usuario) +
                 ":<br>Le informamos que no procede la solicitud de cancelación del Comprobante Fiscal Digital con Folio Fiscal: " + WebUtility.HtmlEncode(UuId) + "." +
                 "<br>" + "<br>Puedes consultar más detalle en el sitio:.<br>" + "<a>" + WebUtility.HtmlEncode(Liga) + "</a>" +
 
                 "<br>" + "<br>" + "<br>" + "Gracias por su atencion.";
-            return msj;
         }
 
         #region KeysTimbrado
